@@ -1,0 +1,7 @@
+namespace ZXCommonUtils
+{
+    public interface IRetryable
+    {
+        bool Retry { get; set; }
+    }
+}

@@ -1,0 +1,78 @@
+using System;
+using System.IO.Pipes;
+using System.Text;
+using System.Threading.Tasks;
+using ZXCommonUtils.Log;
+
+namespace ZXMessageCenterNS
+{
+    public class ZXMessageTransWithPipeClient : ZXMessageTransfer
+    {
+        const int BUFFERSIZE = 4096;
+        string pipeName = "";
+        NamedPipeClientStream clientStream = null;
+        bool isClose = false;
+
+        public ZXMessageTransWithPipeClient(string pipeName)
+        {
+            this.pipeName = pipeName;
+        }
+
+        public override void Close()
+        {
+            isClose = true;
+            Log.ZXConsole.WriteLine("ZXMessageTransWithPipeClient Close");
+            clientStream.Dispose();
+        }
+
+        public override void Connect()
+        {
+            clientStream = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
+            Task.Run(() =>
+            {
+                var endpoint = CreateAnEndpointid();
+                try
+                {
+                    Log.ZXConsole.WriteLine("Connecting to server.");
+                    clientStream.Connect(30000);
+                    Log.ZXConsole.WriteLine("Connected to server.");
+                    CurrentNumberOfConnections++;
+                    OnConnect(endpoint);
+                    ZXMessageTransfer.WhileRead(async (recvByte) =>
+                    {
+                        int receiveNumber = await clientStream.ReadAsync(recvByte,0,recvByte.Length);
+                        return receiveNumber;
+                    }, OnReceiveMessage);
+                }
+                catch (Exception e)
+                {
+                    Log.ZXConsole.Error(e.Message);
+                }
+                finally
+                {
+                }
+            });
+        }
+
+
+        public override bool SendMessageImpl(ZXMessage message)
+        {
+            try
+            {
+                if (!IsConnected)
+                {
+                    Log.ZXConsole.Error("ZXMessageTransWithPipeClient SendMessageImpl : IsConnected = false");
+                    return false;
+                }
+                var dataBytes = Encoding.UTF8.GetBytes(message.Body);
+                clientStream.Write(dataBytes, 0, dataBytes.Length);
+                return true;
+            }
+            catch (Exception e)
+            {
+                Log.ZXConsole.Error("ZXMessageTransWithPipeClient SendMessageImpl Exception:"+e.Message);
+                return false;
+            }
+        }
+    }
+}

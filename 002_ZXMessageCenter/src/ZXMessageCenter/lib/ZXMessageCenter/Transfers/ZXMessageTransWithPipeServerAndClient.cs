@@ -1,0 +1,85 @@
+using System;
+using System.IO.Pipes;
+using System.Text;
+using System.Threading.Tasks;
+using ZXCommonUtils.Log;
+
+namespace ZXMessageCenterNS
+{
+    public class ZXMessageTransWithPipeServerAndClient : ZXMessageTransfer
+    {
+        string clientPipeName = "";
+        string serverPipeName = "";
+        NamedPipeClientStream pipeClient = null;
+        NamedPipeServerStream pipeServer = null;
+        public ZXMessageTransWithPipeServerAndClient(string clientPipeName, string serverPipeName)
+        {
+            this.clientPipeName = clientPipeName;
+            this.serverPipeName = serverPipeName;
+        }
+
+        public override void Close()
+        {
+            pipeClient?.Dispose();
+            pipeServer?.Disconnect();
+            pipeServer?.Dispose();
+        }
+
+        public override void Connect()
+        {
+            Task.Factory.StartNew(() =>
+            {
+                try
+                {
+                    pipeClient = new NamedPipeClientStream(".", clientPipeName, PipeDirection.InOut, PipeOptions.None);
+                    Log.ZXConsole.Info("Connecting to server...");
+                    pipeClient.Connect(30000);
+                    IsConnected = true;
+                    Log.ZXConsole.Info("Connected.");
+                }
+                catch (Exception e)
+                {
+                    Log.ZXConsole.Error("Connecting ex:" + e.Message);
+                }
+            });
+
+            Task.Factory.StartNew(() =>
+            {
+                while (true)
+                {
+                    pipeServer = new NamedPipeServerStream(serverPipeName, PipeDirection.InOut, 3, System.IO.Pipes.PipeTransmissionMode.Message, PipeOptions.None);
+                    pipeServer.WaitForConnection();
+                    try
+                    {
+                        ZXMessageTransfer.WhileRead(async (recvByte) =>
+                        {
+                            int receiveNumber = await pipeServer.ReadAsync(recvByte,0,recvByte.Length);
+                            return receiveNumber;
+                        }, OnReceiveMessage);
+                        Log.ZXConsole.Info("DisConnected.");
+                    }
+                    catch (Exception e)
+                    {
+                        Log.ZXConsole.Error("ReceiveMessage ex:" + e.Message);
+                        Log.ZXConsole.Error("DisConnected.");
+                    }
+                }
+            });
+        }
+
+        public override bool SendMessageImpl(ZXMessage message)
+        {
+            try
+            {
+                var dataBytes = Encoding.UTF8.GetBytes(message.Body);
+                pipeClient?.Write(dataBytes, 0 , dataBytes.Length);
+                return true;
+            }
+            catch (Exception e)
+            {
+                Log.ZXConsole.Error("SendMessageImpl Exception：" + e.Message);
+                return false;
+            }
+        }
+    }
+}

@@ -1,0 +1,90 @@
+using System;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using ZXCommonUtils.Log;
+
+namespace ZXMessageCenterNS
+{
+    public class ZXMessageTransWithUnixSocksClient : ZXMessageTransfer
+    {
+        const int BUFFERSIZE = 4096;
+        string serverLocation;
+        Socket socket = null;
+        public ZXMessageTransWithUnixSocksClient(string serverLocation)
+        {
+            this.serverLocation = serverLocation;
+        }
+
+        public override void Close()
+        {
+            Log.ZXConsole.Info("ZXMessageTransWithUnixSocksClient Close socket.");
+            socket?.Disconnect(true);
+            socket?.Dispose();
+        }
+
+        public override void Connect()
+        {
+            Task.Factory.StartNew(() =>
+            {
+                if (string.IsNullOrEmpty(serverLocation))
+                {
+                    return;
+                }
+                try
+                {
+                    Log.ZXConsole.Info("Connecting to server.");
+                    socket = new Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.IP);
+                    var endPoint = new UnixEndPoint(serverLocation);
+                    socket.Connect(endPoint);
+                    Log.ZXConsole.Info("Connected to server.");
+                    CurrentNumberOfConnections++;
+                    OnConnect(serverLocation);
+                    ZXMessageTransfer.WhileRead(async (recvByte) =>
+                    {
+                        int receiveNumber = 0;
+                        var tmp = new ArraySegment<byte>(recvByte);
+                        receiveNumber = await socket.ReceiveAsync(tmp, SocketFlags.None);
+                        return receiveNumber;
+                    }, OnReceiveMessage);
+                }
+                catch (Exception e)
+                {
+                    Log.ZXConsole.Error("ZXMessageTransWithUnixSocksClient Connect:" + e.Message);
+                }
+                finally
+                {
+                }
+            });   
+        }
+
+
+        public override bool SendMessageImpl(ZXMessage message)
+        {
+            try
+            {
+                if (!IsConnected)
+                {
+                    return false;
+                }
+                var deliver = Encoding.UTF8.GetBytes(message.Body+'\0');
+                var sendStatus = socket.Send(deliver);
+                if (sendStatus < 0)
+                {
+                    OnDisConnect();
+                    Task.Delay(1000).Wait();
+                    return false;
+                }
+
+                return true;
+            }
+            catch (Exception e)
+            {
+                Log.ZXConsole.Error("ZXMessageTransWithUnixSocksClient SendMessageImpl Exception:" + e.Message);
+                return false;
+            }
+
+        }
+
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace CalneVan.Module.Base
+{
+    internal class NativeMethodAttribute : Attribute
+    {
+        public NativeMethodAttribute()
+        {
+        }
+    }
+}
