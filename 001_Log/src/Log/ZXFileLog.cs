@@ -22,7 +22,7 @@ namespace ZXCommonUtils.Log
                 currentBatchNumber++;
                 if (currentBatchNumber >= batchNum)
                 {
-                    File.AppendAllText(logPath, tempBatch.ToString());
+                    System.IO.File.AppendAllText(logPath, tempBatch.ToString());
                     tempBatch.Clear();
                     currentBatchNumber = 0;
                 }

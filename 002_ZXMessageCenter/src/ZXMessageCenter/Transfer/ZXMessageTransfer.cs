@@ -54,7 +54,7 @@ namespace ZXMessageCenterNS
                 }
                 if (msg.To.Equals(TransferID))
                 {
-                    if ((ZXConsole.LogLevel & LogLevel.debug) > 0)
+                    if ((ZXConsole.LogLevel & ZXLogLevel.LOG) > 0)
                     {
                         var str = JsonConvert.SerializeObject(msg.ToString(), Formatting.Indented);
                         ZXConsole.Log($"→ [{this.GetType().Name}] Send: {str}");
@@ -95,7 +95,7 @@ namespace ZXMessageCenterNS
         public virtual void OnReceiveMessage(string endpointid, string messageBody)
         {
             var message = new ZXMessage(selfid: TransferID, remoteid: ZXMessageTransferIdentify.SELF_CLIENT, body: messageBody) { Endpointid = endpointid };
-            if ((ZXConsole.LogLevel & LogLevel.debug) > 0)
+            if ((ZXConsole.LogLevel & ZXLogLevel.LOG) > 0)
             {
                 ZXConsole.Log(message.ToString());
             }

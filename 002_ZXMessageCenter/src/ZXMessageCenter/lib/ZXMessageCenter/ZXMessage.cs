@@ -14,17 +14,17 @@ namespace ZXMessageCenterNS
         public string Body { set; get; }
         public bool Retry { get; set; }
 
-        public ZXMessage(string from, string to, string body)
+        public ZXMessage(string selfid, string remoteid, string body)
         {
             msgid = DateTime.Now.ToString("yyMMddHHmmssFFFF");
-            From = from;
-            To = to;
+            From = selfid;
+            To = remoteid;
             Body = body;
             Endpointid = "";
             Retry = true;
         }
 
-        public ZXMessage(string to, string body) :this("",to,body)
+        public ZXMessage(string remoteid, string body) :this("",remoteid,body)
         {           
             var method = new StackFrame(2).GetMethod();
             string fromString = "";

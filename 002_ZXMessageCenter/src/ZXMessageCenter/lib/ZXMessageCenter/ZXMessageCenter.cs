@@ -154,6 +154,7 @@ namespace ZXMessageCenterNS
 
         public  void UnRegist(string transferID,ZXMessageTransfer transfer)
         {
+            transfersCluster.CloseTransfer(transferID);
 
         }
 

@@ -147,6 +147,7 @@ namespace ZXMessageCenterNS
                     int receiveNumber = 0;
                     var tmp = new ArraySegment<byte>(recvByte);
                     receiveNumber = await clientSocket.ReceiveAsync(tmp, SocketFlags.None);
+                    if (receiveNumber == 0) onClose?.Invoke(clientSocket); //客户端断开
                     return receiveNumber;
                 }, (message) =>
                 {

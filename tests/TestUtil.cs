@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+// 消息中心和日志都是单例并在后台线程工作，测试依次执行
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+static class TestUtil
+{
+    /// <summary>
+    /// 等待条件成立，超时返回 false
+    /// </summary>
+    public static bool Until(Func<bool> condition, int timeoutMs = 5000)
+    {
+        var end = DateTime.Now.AddMilliseconds(timeoutMs);
+        while (DateTime.Now < end)
+        {
+            if (condition())
+            {
+                return true;
+            }
+            Thread.Sleep(20);
+        }
+        return condition();
+    }
+
+    public static string TempFolder()
+    {
+        var path = Path.Combine(Path.GetTempPath(), "zx_" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(path);
+        return path;
+    }
+}
