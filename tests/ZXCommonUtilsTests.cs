@@ -47,10 +47,8 @@ public class ZXCommonUtilsTests
         Thread.Sleep(300);
         Assert.False(System.IO.File.Exists(path));
         log.Info("second");
-        Assert.True(TestUtil.Until(() => System.IO.File.Exists(path)));
-        var text = System.IO.File.ReadAllText(path);
-        Assert.Contains("\"Content\": \"first\"", text);
-        Assert.Contains("\"Content\": \"second\"", text);
+        Assert.True(TestUtil.Until(() => System.IO.File.Exists(path) && System.IO.File.ReadAllText(path).Contains("\"Content\": \"second\"")));
+        Assert.Contains("\"Content\": \"first\"", System.IO.File.ReadAllText(path));
     }
 
     [Fact]
