@@ -119,16 +119,25 @@ public class ZXCommonUtilsTests
     [Fact]
     public void LooperRetriesOnlyRetryableMessages()
     {
+        // "retry" 第三次才成功，其它消息一次成功或一直失败
         var attempts = new ConcurrentDictionary<string, int>();
-        var looper = new ZXLooper<Item>(item => attempts.AddOrUpdate(item.Name, 1, (k, n) => n + 1) >= 2);
+        var looper = new ZXLooper<Item>(item =>
+        {
+            var n = attempts.AddOrUpdate(item.Name, 1, (k, v) => v + 1);
+            return item.Name == "retry" ? n >= 3 : item.Name == "ok";
+        });
         Thread.Sleep(200);
 
         looper.AppendMessage(new Item { Name = "retry", Retry = true });
         Thread.Sleep(200);
         Assert.Equal(1, attempts["retry"]);
         Assert.Equal(1, looper.CurrentNum());
+        // 后来的消息成功时只移除它自己，等待重试的消息还在队列里
+        looper.AppendMessage(new Item { Name = "ok", Retry = true });
+        Assert.True(TestUtil.Until(() => attempts["retry"] == 2 && attempts.ContainsKey("ok")));
         looper.Flush();
-        Assert.True(TestUtil.Until(() => attempts["retry"] == 2 && looper.CurrentNum() == 0));
+        Assert.True(TestUtil.Until(() => attempts["retry"] == 3 && looper.CurrentNum() == 0));
+        Assert.Equal(1, attempts["ok"]);
 
         looper.AppendMessage(new Item { Name = "drop", Retry = false });
         Assert.True(TestUtil.Until(() => attempts.ContainsKey("drop") && looper.CurrentNum() == 0));

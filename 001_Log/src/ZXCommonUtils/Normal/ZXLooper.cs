@@ -44,15 +44,12 @@ namespace ZXCommonUtils.Normal
                     {
                         resetEvent.WaitOne();
                     }
-                    var enumerator = messageQueue.GetEnumerator();
-                    while (enumerator.MoveNext())
+                    var count = messageQueue.Count;
+                    while (count-- > 0 && messageQueue.TryDequeue(out var message))
                     {
-                        var message = enumerator.Current;
-
                         //首先检验是否成功
                         if (loopAction?.Invoke(message) ?? true)
                         {
-                            messageQueue.TryDequeue(out _);
                             continue;
                         }
 
@@ -62,10 +59,10 @@ namespace ZXCommonUtils.Normal
                             ZXConsole.Warn("Current Message:" + message.ToString());
                             ZXConsole.Warn("========================================================================");
                         }
-                        //不需要重试的失败消息直接丢弃
-                        if (!message.Retry)
+                        //不需要重试的失败消息直接丢弃，需要重试的放回队尾
+                        if (message.Retry)
                         {
-                            messageQueue.TryDequeue(out _);
+                            messageQueue.Enqueue(message);
                         }
                     }
                     resetEvent.WaitOne();
