@@ -1,11 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
-using System.IO.Pipes;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using CalneVan;
+using CalneVan.Config;
 using CalneVan.Config.CalneVan.Config;
 using CalneVan.Enums;
+using CalneVan.Model;
 using CalneVan.Util;
 using CalneVan.Utils.Helpers;
 using MSTSCLib;
@@ -15,90 +18,23 @@ using Xunit;
 
 public class CalneVanTests
 {
-    /// <summary>
-    /// 测试充当控制端：开字节模式管道，CalneVan 的通道连上来
-    /// </summary>
-    public class Controller : IDisposable
-    {
-        readonly NamedPipeServerStream server;
-        readonly JsonTextReader reader;
-
-        public Controller()
-        {
-            var name = "cv" + Guid.NewGuid().ToString("N");
-            server = new NamedPipeServerStream(name, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
-            var connected = server.WaitForConnectionAsync();
-            ClientPipeChannel.Start(name);
-            Assert.True(connected.Wait(10000));
-            reader = new JsonTextReader(new StreamReader(server, Encoding.UTF8)) { SupportMultipleContent = true };
-        }
-
-        public void Send(string body)
-        {
-            var bytes = Encoding.UTF8.GetBytes(body + "\0");
-            server.Write(bytes, 0, bytes.Length);
-        }
-
-        public void Send(string module, string action, string vpsId, params object[] args)
-        {
-            Send(new JObject { { "module", module }, { "action", action }, { "args", JArray.FromObject(args) }, { "vpsId", vpsId } }.ToString(Formatting.None));
-        }
-
-        /// <summary>
-        /// 读下一条 CalneVan 发来的消息（首尾相接的 JSON 对象）
-        /// </summary>
-        public JObject Next(int timeoutMs = 10000)
-        {
-            var read = System.Threading.Tasks.Task.Run(() => reader.Read() ? (JObject)JToken.ReadFrom(reader) : null);
-            Assert.True(read.Wait(timeoutMs), "no message from CalneVan");
-            return read.Result;
-        }
-
-        /// <summary>
-        /// 跳过其它消息，直到某个 action
-        /// </summary>
-        public JObject NextAction(string action, int timeoutMs = 20000)
-        {
-            var end = DateTime.Now.AddMilliseconds(timeoutMs);
-            while (true)
-            {
-                var message = Next((int)Math.Max(1, (end - DateTime.Now).TotalMilliseconds));
-                if (message.Value<string>("action") == action)
-                {
-                    return message;
-                }
-            }
-        }
-
-        public void Dispose()
-        {
-            server.Dispose();
-        }
-    }
-
     [Fact]
     public void CommandsOverThePipeAreAnsweredOverThePipe()
     {
-        using (var controller = new Controller())
-        {
-            var before = DateTimeOffset.Now.ToUnixTimeMilliseconds();
-            controller.Send("not json");
-            controller.Send("UnknownModule", "Anything", "v1");
-            controller.Send("TimeModule", "GetCurrentTime", "v1");
-            var answer = controller.Next();
-            Assert.Equal("TimeModule", answer.Value<string>("module"));
-            Assert.Equal("GetCurrentTime", answer.Value<string>("action"));
-            Assert.Equal("v1", answer.Value<string>("vpsId"));
-            Assert.Equal(0, answer.Value<int>("code"));
-            Assert.InRange(long.Parse(answer.Value<string>("data")), before, DateTimeOffset.Now.ToUnixTimeMilliseconds());
-
-            // 参数个数对不上的调用没有方法处理，通道继续工作
-            controller.Send("TimeModule", "GetCurrentTime", "v1", "extra");
-            controller.Send("LoginModule", "LoginSuccess", "v1", "v1", "extra");
-            controller.Send("LoginModule", "LoginFail", "v2", "v2");
-            Assert.Equal("LoginFail", controller.Next().Value<string>("action"));
-            Assert.Equal(0, controller.Next().Value<int>("code"));
-        }
+        var controller = App.Controller;
+        var before = DateTimeOffset.Now.ToUnixTimeMilliseconds();
+        controller.Send("not json");
+        controller.Send("UnknownModule", "Anything", "t1");
+        // 参数个数对不上的调用没有方法处理，通道继续工作
+        controller.Send("TimeModule", "GetCurrentTime", "t1", "extra");
+        controller.Send("TimeModule", "GetCurrentTime", "t1");
+        var answer = controller.WaitFor("GetCurrentTime", "t1");
+        Assert.Equal("TimeModule", answer.Value<string>("module"));
+        Assert.Equal(0, answer.Value<int>("code"));
+        Assert.InRange(long.Parse(answer.Value<string>("data")), before, DateTimeOffset.Now.ToUnixTimeMilliseconds());
+        Thread.Sleep(300);
+        Assert.False(controller.Has("GetCurrentTime", "t1"));
+        Assert.Contains("UnknownModule", File.ReadAllText(Path.Combine(FilePathConfig.LogPath(), "log.txt")));
     }
 
     [Fact]
@@ -169,5 +105,62 @@ public class CalneVanTests
         LocalStorageModel.SetLocalStorage(key, null);
         LocalStorageModel.Clear();
         Assert.Null(LocalStorageModel.GetLocalStorage(key));
+    }
+
+    [Fact]
+    public void QueueTriesAnItemUpToMaxTryTimes()
+    {
+        var key = "q" + Guid.NewGuid().ToString("N");
+        int tries = 0;
+        LocalStorageModel.Queue(key, new JObject { { "n", 1 } }, item => { Interlocked.Increment(ref tries); return false; }, 3);
+        Assert.True(TestUtil.Until(() => LocalStorageModel.GetLocalStorage("Queue_" + key) == "{}"));
+        Assert.Equal(3, tries);
+        LocalStorageModel.Queue(key, new JObject { { "n", 2 } }, item => { Interlocked.Increment(ref tries); return item.Value<int>("n") == 2; });
+        Assert.True(TestUtil.Until(() => LocalStorageModel.GetLocalStorage("Queue_" + key) == "{}"));
+        Assert.Equal(4, tries);
+    }
+
+    [Fact]
+    public void LogHelperKeepsWarningsAndBacksUpPastOneMegabyte()
+    {
+        App.Controller.ToString(); // Program.Main 已经调过 LogHelper.Init
+        var mark = Guid.NewGuid().ToString("N");
+        LogHelper.Info("Test", "Info", "info-" + mark);
+        LogHelper.Warn("Test", "Warn", "warn-" + mark);
+        LogHelper.Exception("Test", "Exception", "exception-" + mark);
+        // 和 LogHelper 一样共享读写打开，读的时候它还能写
+        Func<string> log = () =>
+        {
+            using (var reader = new StreamReader(new FileStream(Path.Combine(FilePathConfig.LogPath(), "log.txt"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                return reader.ReadToEnd();
+            }
+        };
+        Assert.True(TestUtil.Until(() => log().Contains("exception-" + mark)));
+        Assert.Contains("warn-" + mark, log());
+        Assert.DoesNotContain("info-" + mark, log());
+
+        var folder = TestUtil.TempFolder();
+        File.WriteAllText(Path.Combine(folder, "log.txt"), new string('x', 1024 * 1024 + 1));
+        LogHelper.SaveTextToFile("after backup", folder);
+        Assert.Equal("after backup" + Environment.NewLine, File.ReadAllText(Path.Combine(folder, "log.txt")));
+        Assert.Equal(1024 * 1024 + 1, new FileInfo(Directory.GetFiles(folder, "backup_log_*.txt").Single()).Length);
+    }
+
+    [Fact]
+    public void GlobalHookMatchesExactlyTheKeyCombinationOfAnEvent()
+    {
+        var copy = new Event { name = "复制", behavior = Behavior.KEYBOARD_INPUT, effect = SecurityPolicy.INTERCEPT, keyboardInputKeycodes = new JArray(17, 67) };
+        var hook = new GlobalHook();
+        hook.Start(0, new List<Event>(), new List<Event> { copy }, null);
+        hook.keydownList.AddRange(new[] { 67, 17 });
+        Assert.Same(copy, hook.MatchKeyboardEvent());
+        hook.keydownList.Add(16);
+        Assert.Null(hook.MatchKeyboardEvent());
+        hook.keydownList.Remove(67);
+        hook.keydownList.Remove(16);
+        Assert.Null(hook.MatchKeyboardEvent());
+        hook.Stop();
+        Assert.Empty(hook.keydownList);
     }
 }

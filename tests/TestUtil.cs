@@ -9,6 +9,15 @@ using Xunit;
 static class TestUtil
 {
     /// <summary>
+    /// 测试进程里同时有很多 ZXLooper，各占一个线程池线程等消息：先把线程池放大
+    /// </summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void Init()
+    {
+        ThreadPool.SetMinThreads(128, 128);
+    }
+
+    /// <summary>
     /// 等待条件成立，超时返回 false
     /// </summary>
     public static bool Until(Func<bool> condition, int timeoutMs = 5000)
@@ -30,5 +39,13 @@ static class TestUtil
         var path = Path.Combine(Path.GetTempPath(), "zx_" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(path);
         return path;
+    }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    sealed class ModuleInitializerAttribute : Attribute
+    {
     }
 }

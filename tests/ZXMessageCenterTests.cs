@@ -168,14 +168,15 @@ public class ZXMessageCenterTests
         Center.Send(new ZXMessage(second, "by-message"));
         ZXMessage.Send(second, "static-send");
         new ZXMessage(first, "to-endpoint").SendToEndpoint("endpoint-1");
-        Center.SendToAll("to-all");
-        ZXMessage.SendToEndPoint("endpoint-2", "to-every-endpoint");
+        // 广播也发到 CalneVan 的管道，那边的控制端只读 JSON
+        Center.SendToAll("{\"to\":\"all\"}");
+        ZXMessage.SendToEndPoint("endpoint-2", "{\"to\":\"every-endpoint\"}");
 
         Assert.True(TestUtil.Until(() => atFirst.Count == 4 && atSecond.Count == 4));
-        Assert.Equal(new[] { "by-id", "to-all", "to-endpoint", "to-every-endpoint" }, atFirst.Select(m => m.Body).OrderBy(b => b));
-        Assert.Equal(new[] { "by-message", "static-send", "to-all", "to-every-endpoint" }, atSecond.Select(m => m.Body).OrderBy(b => b));
+        Assert.Equal(new[] { "by-id", "to-endpoint", "{\"to\":\"all\"}", "{\"to\":\"every-endpoint\"}" }, atFirst.Select(m => m.Body).OrderBy(b => b, StringComparer.Ordinal));
+        Assert.Equal(new[] { "by-message", "static-send", "{\"to\":\"all\"}", "{\"to\":\"every-endpoint\"}" }, atSecond.Select(m => m.Body).OrderBy(b => b, StringComparer.Ordinal));
         Assert.Equal("endpoint-1", atFirst.Single(m => m.Body == "to-endpoint").Endpointid);
-        Assert.Equal("endpoint-2", atSecond.Single(m => m.Body == "to-every-endpoint").Endpointid);
+        Assert.Equal("endpoint-2", atSecond.Single(m => m.Body.Contains("every-endpoint")).Endpointid);
         Assert.All(atFirst, m => Assert.Equal(ZXMessageTransferIdentify.SELF_CLIENT, m.To));
         Center.UnRegist(first, null);
         Center.UnRegist(second, null);
@@ -216,11 +217,13 @@ public class ZXMessageCenterTests
     [Fact]
     public void CloseAllTransferClosesEveryTransfer()
     {
+        // 自己的消息中心：共用的那个还承载着 CalneVan 的管道
+        var center = (ZXMessageCenter)Activator.CreateInstance(typeof(ZXMessageCenter), true);
         var first = new LoopTransfer();
         var second = new LoopTransfer();
-        Center.Regist(NewId("loop"), first);
-        Center.Regist(NewId("loop"), second);
-        Center.CloseAllTransfer();
+        center.Regist(NewId("loop"), first);
+        center.Regist(NewId("loop"), second);
+        center.CloseAllTransfer();
         Assert.True(first.Closed && second.Closed);
     }
 

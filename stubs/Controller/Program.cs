@@ -108,7 +108,7 @@ namespace Controller
         /// </summary>
         private static void ReadPipe(Stream pipe, TextWriter output)
         {
-            var reader = new JsonTextReader(new StreamReader(pipe, Utf8))
+            var reader = new JsonTextReader(new PipeReader(pipe))
             {
                 SupportMultipleContent = true,
                 DateParseHandling = DateParseHandling.None
@@ -125,6 +125,36 @@ namespace Controller
             {
                 Console.Error.WriteLine($"{Tag}: read failed: {e.Message}");
             }
+        }
+    }
+
+    /// <summary>
+    /// 有多少读多少：StreamReader 读满缓冲后还会等下一块数据，管道上最后一条消息就会卡住
+    /// </summary>
+    public class PipeReader : TextReader
+    {
+        private readonly Stream stream;
+        private readonly Decoder decoder = new UTF8Encoding(false).GetDecoder();
+        private readonly byte[] bytes = new byte[4096];
+
+        public PipeReader(Stream stream)
+        {
+            this.stream = stream;
+        }
+
+        public override int Read(char[] buffer, int index, int count)
+        {
+            int chars = 0;
+            while (chars == 0)
+            {
+                int n = stream.Read(bytes, 0, Math.Min(bytes.Length, count));
+                if (n == 0)
+                {
+                    return 0;
+                }
+                chars = decoder.GetChars(bytes, 0, n, buffer, index);
+            }
+            return chars;
         }
     }
 }

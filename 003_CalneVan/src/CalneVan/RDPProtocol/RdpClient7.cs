@@ -49,7 +49,6 @@ namespace CalneVan.RDPProtocol
         /// </summary>
         public override void Dispose()
         {
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(rdpClient);
             rdpClient?.Dispose();
         }
         public override object GetOcx()

@@ -695,7 +695,7 @@ namespace CalneVan.View.Controls
                             parent.IsClosing = false;
                             parent.Controls.RemoveByKey("FormMsg");
                         });
-                        NativeModuleManager.GetModule<VpsManagerModule>().GetHandUpTime(parent.VpsId);
+                        NativeModuleManager.GetModule<VpsManagerModule>().SetHandUpTime(parent.VpsId, val);
                     }
                     , () =>
                     {

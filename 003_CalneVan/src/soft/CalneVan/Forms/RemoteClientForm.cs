@@ -779,7 +779,7 @@ namespace CalneVan.Forms
                 {
                     if (code == 50028 && settings.clientRdpConfig.linesInfo.Count > 1)
                     {
-                        var index = 0;
+                        var index = clientRdpConfig.linesInfo.FindIndex(line => line.HostName == clientRdpConfig.Hostname && line.Port == clientRdpConfig.Port);
                         if (++index > clientRdpConfig.linesInfo.Count - 1)
                         {
                             index = 0;
