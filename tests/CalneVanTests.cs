@@ -34,7 +34,7 @@ public class CalneVanTests
         Assert.InRange(long.Parse(answer.Value<string>("data")), before, DateTimeOffset.Now.ToUnixTimeMilliseconds());
         Thread.Sleep(300);
         Assert.False(controller.Has("GetCurrentTime", "t1"));
-        Assert.Contains("UnknownModule", File.ReadAllText(Path.Combine(FilePathConfig.LogPath(), "log.txt")));
+        Assert.True(TestUtil.Until(() => TestUtil.ReadShared(Path.Combine(FilePathConfig.LogPath(), "log.txt")).Contains("UnknownModule")));
     }
 
     [Fact]
@@ -128,14 +128,7 @@ public class CalneVanTests
         LogHelper.Info("Test", "Info", "info-" + mark);
         LogHelper.Warn("Test", "Warn", "warn-" + mark);
         LogHelper.Exception("Test", "Exception", "exception-" + mark);
-        // 和 LogHelper 一样共享读写打开，读的时候它还能写
-        Func<string> log = () =>
-        {
-            using (var reader = new StreamReader(new FileStream(Path.Combine(FilePathConfig.LogPath(), "log.txt"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-            {
-                return reader.ReadToEnd();
-            }
-        };
+        Func<string> log = () => TestUtil.ReadShared(Path.Combine(FilePathConfig.LogPath(), "log.txt"));
         Assert.True(TestUtil.Until(() => log().Contains("exception-" + mark)));
         Assert.Contains("warn-" + mark, log());
         Assert.DoesNotContain("info-" + mark, log());

@@ -34,6 +34,17 @@ static class TestUtil
         return condition();
     }
 
+    /// <summary>
+    /// 和 LogHelper 一样共享读写打开，读的时候它还能写
+    /// </summary>
+    public static string ReadShared(string path)
+    {
+        using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+        {
+            return reader.ReadToEnd();
+        }
+    }
+
     public static string TempFolder()
     {
         var path = Path.Combine(Path.GetTempPath(), "zx_" + Guid.NewGuid().ToString("N"));
