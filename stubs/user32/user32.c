@@ -1,7 +1,8 @@
 /*
  * Stand-in for Windows' user32.dll, for running CalneVan under Mono on Linux.
- * Keeps a table of windows and a table of menus; hooks are accepted and
- * never called; everything else succeeds and does nothing.
+ * Keeps a table of windows and a table of menus; SetParent also reparents
+ * the X windows of Mono's X11 driver; hooks are accepted and never called;
+ * everything else succeeds and does nothing.
  * Strings are UTF-16 (uint16_t). Handles stay below 0x7fffffff because
  * the C# side casts menu handles to int.
  *
@@ -14,6 +15,7 @@
 #include <pthread.h>
 #include <unistd.h>
 #include <sys/syscall.h>
+#include <dlfcn.h>
 
 #define MF_CHECKED    0x0008
 #define MF_POPUP      0x0010
@@ -279,6 +281,166 @@ int GetWindowThreadProcessId(void *hWnd, int *processId)
     return tid;
 }
 
+/* ---------- Mono's X11 windows ----------
+ * Under Mono's X11 driver a control's Handle is its X client window, whose X
+ * parent is the control's whole window. SetParent makes that whole window an
+ * X child of the parent, as Windows makes it a child window. libX11 is loaded
+ * at run time, so the build needs neither its headers nor -lX11.
+ */
+
+typedef unsigned long XID;
+
+typedef struct
+{
+    int type;
+    void *display;
+    XID resourceid;
+    unsigned long serial;
+    unsigned char error_code;
+    unsigned char request_code;
+    unsigned char minor_code;
+} XErrorEvent;
+
+typedef int (*XErrorHandler)(void *display, XErrorEvent *ev);
+
+#define BadWindow               3
+#define BadDrawable             9
+#define CreateNotify            16
+#define SubstructureNotifyMask  (1L << 19)
+
+static void *xdpy;                  /* the stand-in's own display connection */
+static XErrorHandler mono_handler;  /* Mono's handler, which ours hands on to */
+static pthread_mutex_t xlock = PTHREAD_MUTEX_INITIALIZER;
+static XID *xtree;                  /* reparented windows and all below them */
+static int nxtree;
+static int (*pXQueryTree)(void *, XID, XID *, XID *, XID **, unsigned int *);
+static int (*pXTranslateCoordinates)(void *, XID, XID, int, int, int *, int *, XID *);
+static int (*pXReparentWindow)(void *, XID, XID, int, int);
+static int (*pXSelectInput)(void *, XID, long);
+static int (*pXNextEvent)(void *, long *);
+static int (*pXFree)(void *);
+static int (*pXSync)(void *, int);
+
+static int in_xtree(XID w)
+{
+    for (int i = 0; i < nxtree; i++)
+        if (xtree[i] == w)
+            return 1;
+    return 0;
+}
+
+/*
+ * When the parent window closes, X destroys the reparented windows with it, as
+ * Windows does, and Mono's later requests on them fail: no error here. Errors
+ * on our own connection are ours. Every other error goes to Mono's handler.
+ */
+static int on_x_error(void *display, XErrorEvent *ev)
+{
+    if (display == xdpy)
+        return 0;
+    if (ev->error_code == BadWindow || ev->error_code == BadDrawable)
+    {
+        pthread_mutex_lock(&xlock);
+        int gone = in_xtree(ev->resourceid);
+        pthread_mutex_unlock(&xlock);
+        if (gone)
+            return 0;
+    }
+    return mono_handler ? mono_handler(display, ev) : 0;
+}
+
+/* note a window and everything below it, and hear of the windows made in them */
+static void x_track(XID w)
+{
+    XID root, parent, *kids = NULL;
+    unsigned int n = 0;
+    pthread_mutex_lock(&xlock);
+    if (!in_xtree(w))
+    {
+        XID *p = realloc(xtree, (nxtree + 1) * sizeof(XID));
+        if (p)
+        {
+            xtree = p;
+            xtree[nxtree++] = w;
+        }
+    }
+    pthread_mutex_unlock(&xlock);
+    pXSelectInput(xdpy, w, SubstructureNotifyMask);
+    if (pXQueryTree(xdpy, w, &root, &parent, &kids, &n))
+    {
+        for (unsigned int i = 0; i < n; i++)
+            x_track(kids[i]);
+    }
+    if (kids)
+        pXFree(kids);
+}
+
+static void *x_watch(void *arg)
+{
+    union
+    {
+        int type;
+        long l[24];                 /* an XEvent */
+    } ev;
+    for (;;)
+    {
+        pXNextEvent(xdpy, ev.l);
+        if (ev.type == CreateNotify)
+            x_track((XID)ev.l[5]);  /* XCreateWindowEvent.window */
+    }
+    return NULL;
+}
+
+/* open libX11 and our connection once; lock held */
+static int x_open(void)
+{
+    static int tried;
+    pthread_t watcher;
+    if (tried)
+        return xdpy != NULL;
+    tried = 1;
+    void *lib = dlopen("libX11.so.6", RTLD_NOW);
+    if (lib == NULL)
+        return 0;
+    void *(*pXOpenDisplay)(const char *) = dlsym(lib, "XOpenDisplay");
+    XErrorHandler (*pXSetErrorHandler)(XErrorHandler) = dlsym(lib, "XSetErrorHandler");
+    pXQueryTree = dlsym(lib, "XQueryTree");
+    pXTranslateCoordinates = dlsym(lib, "XTranslateCoordinates");
+    pXReparentWindow = dlsym(lib, "XReparentWindow");
+    pXSelectInput = dlsym(lib, "XSelectInput");
+    pXNextEvent = dlsym(lib, "XNextEvent");
+    pXFree = dlsym(lib, "XFree");
+    pXSync = dlsym(lib, "XSync");
+    if (!pXOpenDisplay || !pXSetErrorHandler || !pXQueryTree || !pXTranslateCoordinates
+        || !pXReparentWindow || !pXSelectInput || !pXNextEvent || !pXFree || !pXSync)
+        return 0;
+    xdpy = pXOpenDisplay(NULL);
+    if (xdpy == NULL)
+        return 0;
+    mono_handler = pXSetErrorHandler(on_x_error);
+    pthread_create(&watcher, NULL, x_watch, NULL);
+    return 1;
+}
+
+/* make the child's whole window an X child of parent, at the same place on the screen */
+static void x_reparent(XID child, XID parent)
+{
+    XID root, whole, *kids = NULL, dummy;
+    unsigned int n;
+    int x, y, px, py;
+    if (!x_open() || !pXQueryTree(xdpy, child, &root, &whole, &kids, &n))
+        return;
+    if (kids)
+        pXFree(kids);
+    if (pXTranslateCoordinates(xdpy, whole, root, 0, 0, &x, &y, &dummy)
+        && pXTranslateCoordinates(xdpy, parent, root, 0, 0, &px, &py, &dummy))
+    {
+        pXReparentWindow(xdpy, whole, parent, x - px, y - py);
+        x_track(whole);
+    }
+    pXSync(xdpy, 0);
+}
+
 void *SetParent(void *child, void *newParent)
 {
     intptr_t old = HANDLE_BASE;
@@ -289,6 +451,10 @@ void *SetParent(void *child, void *newParent)
         if (w->parent)
             old = w->parent;
         w->parent = (intptr_t)newParent;
+    }
+    else if (child && newParent)
+    {
+        x_reparent((XID)child, (XID)newParent);
     }
     pthread_mutex_unlock(&lock);
     return (void *)old;
