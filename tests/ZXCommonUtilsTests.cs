@@ -83,8 +83,12 @@ public class ZXCommonUtilsTests
         var file = Path.Combine(src, "a.txt");
         System.IO.File.WriteAllText(file, "new");
         System.IO.File.WriteAllText(Path.Combine(dest, "a.txt"), "old");
-        ZXFile.CopySrcFilesToDestFolder(new[] { file }, src, dest, CopyOption.CopyIfNotExist);
+        // 子目录里的文件：目标子目录还不存在
+        var sub = Path.Combine(Directory.CreateDirectory(Path.Combine(src, "sub")).FullName, "z.txt");
+        System.IO.File.WriteAllText(sub, "z");
+        ZXFile.CopySrcFilesToDestFolder(new[] { file, sub }, src, dest, CopyOption.CopyIfNotExist);
         Assert.False(ZXFile.FileCompare(file, Path.Combine(dest, "a.txt")));
+        Assert.True(ZXFile.FileCompare(sub, Path.Combine(dest, "sub", "z.txt")));
         ZXFile.CopySrcFilesToDestFolder(new[] { file }, src, dest, CopyOption.CopyIfFileDiff);
         Assert.True(ZXFile.FileCompare(file, Path.Combine(dest, "a.txt")));
     }

@@ -60,6 +60,7 @@ namespace ZXCommonUtils.FileHelper
                         case CopyOption.CopyIfNotExist:
                             if (!System.IO.File.Exists(destFilePath))
                             {
+                                Directory.CreateDirectory(Path.GetDirectoryName(destFilePath)); //目录不存在就创建
                                 System.IO.File.Copy(file, destFilePath);
                             }
                             break;
