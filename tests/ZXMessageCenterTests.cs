@@ -83,14 +83,29 @@ public class ZXMessageCenterTests
         var location = "ws://127.0.0.1:" + FreePort();
         var serverId = Center.StartWebSocketServer(location);
         var clientId = Center.StartWebSocketClient(location);
+        var otherId = NewId("ws-client");
+        Center.Regist(otherId, new ZXMessageTransWithWebSocketClient(location));
         var atServer = Listen(serverId);
         var atClient = Listen(clientId);
+        var atOther = Listen(otherId);
 
         Center.Send(clientId, "to-server");
         Assert.True(TestUtil.Until(() => atServer.Any(m => m.Body == "to-server" && m.Endpointid.StartsWith("127.0.0.1:"))));
         Center.Send(serverId, "to-client");
         Assert.True(TestUtil.Until(() => atClient.Any(m => m.Body == "to-client")));
+
+        // 第一个客户端离开：它报告自己断开，服务端不关，另一个客户端照样收到服务端的消息
+        var disconnected = new ConcurrentQueue<string>();
+        Action<object> onDisconnected = p => disconnected.Enqueue(((JObject)p).Value<string>("transferid"));
+        ZXNotifyCenter.DefaultCenter.AddObserver(ZXNotifyIdentify.CLIENT_DISCONNECTED, onDisconnected);
         Center.UnRegist(clientId, null);
+        Assert.True(TestUtil.Until(() => disconnected.Contains(clientId)));
+        Thread.Sleep(300);
+        ZXNotifyCenter.DefaultCenter.RemoveObserver(ZXNotifyIdentify.CLIENT_DISCONNECTED, onDisconnected);
+        Assert.DoesNotContain(serverId, disconnected);
+        Center.Send(serverId, "after-leave");
+        Assert.True(TestUtil.Until(() => atOther.Any(m => m.Body == "after-leave")));
+        Center.UnRegist(otherId, null);
         Center.UnRegist(serverId, null);
     }
 

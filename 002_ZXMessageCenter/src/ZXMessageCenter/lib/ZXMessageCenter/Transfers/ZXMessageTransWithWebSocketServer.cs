@@ -46,7 +46,6 @@ namespace ZXMessageCenterNS
                         IWebSocketConnection tmpConnection;
                         websocketClientDict.TryRemove(key, out tmpConnection);
                     }
-                    OnDisConnect();
 
                 };
                 socket.OnMessage = message =>
