@@ -149,7 +149,9 @@ public class ZXMessageCenterTests
 
         Center.Send(loopId, "keep-1");
         Center.Send(loopId, "skip-2");
-        Assert.True(TestUtil.Until(() => fromLoop.Count == 2 && responded.Count == 2));
+        // 每个监听者在各自的任务里收到消息，等到断言要看的集合都到齐
+        Assert.True(TestUtil.Until(() => fromLoop.Count == 2 && responded.Count == 2 && filtered.Count == 1
+            && all.Contains(loopId + "|keep-1") && all.Contains(loopId + "|skip-2")));
         Assert.Contains(loopId + "|keep-1", all);
         Assert.Contains(loopId + "|skip-2", all);
         Assert.Equal(new[] { "keep-1" }, filtered.ToArray());
