@@ -8,6 +8,7 @@ using CalneVan.View;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 
@@ -93,7 +94,7 @@ namespace CalneVan.Module
         [NativeMethod]
         public void CloseAllClient()
         {
-            foreach (var item in RDPUIHelper.mRDPControllerMap)
+            foreach (var item in RDPUIHelper.mRDPControllerMap.ToList())
             {
                 item.Value.BeginInvoke(new Action(() =>
                     {
