@@ -49,6 +49,16 @@ public class ZXCommonUtilsTests
         log.Info("second");
         Assert.True(TestUtil.Until(() => System.IO.File.Exists(path) && System.IO.File.ReadAllText(path).Contains("\"Content\": \"second\"")));
         Assert.Contains("\"Content\": \"first\"", System.IO.File.ReadAllText(path));
+
+        // 目录不存在时写不进去：日志还在，换到能写的路径后一起写出
+        log.updateLogPath(Path.Combine(path + ".missing", "file.log"));
+        log.Info("third");
+        log.Info("fourth");
+        Thread.Sleep(300);
+        log.updateLogPath(path);
+        log.Info("fifth");
+        Assert.True(TestUtil.Until(() => System.IO.File.ReadAllText(path).Contains("\"Content\": \"fifth\"")));
+        Assert.Contains("\"Content\": \"third\"", System.IO.File.ReadAllText(path));
     }
 
     [Fact]

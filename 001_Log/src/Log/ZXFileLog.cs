@@ -22,7 +22,15 @@ namespace ZXCommonUtils.Log
                 currentBatchNumber++;
                 if (currentBatchNumber >= batchNum)
                 {
-                    System.IO.File.AppendAllText(logPath, tempBatch.ToString());
+                    try
+                    {
+                        System.IO.File.AppendAllText(logPath, tempBatch.ToString());
+                    }
+                    catch (Exception)
+                    {
+                        //写不进去（目录不存在、文件被占用）时保留这一批，下一条日志再一起写
+                        return true;
+                    }
                     tempBatch.Clear();
                     currentBatchNumber = 0;
                 }
