@@ -9,7 +9,7 @@ using Xunit;
 static class TestUtil
 {
     /// <summary>
-    /// 测试进程里同时有很多 ZXLooper，各占一个线程池线程等消息：先把线程池放大
+    /// 测试进程里同时有很多传输，各自的接收循环占一个线程池线程等数据：先把线程池放大
     /// </summary>
     [System.Runtime.CompilerServices.ModuleInitializer]
     internal static void Init()

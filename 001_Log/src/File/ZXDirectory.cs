@@ -31,7 +31,10 @@ namespace ZXCommonUtils.File
                 {
                     string name = Path.GetFileName(folder);
                     string dest = Path.Combine(destFolder, name);
-                    CopyFolder(folder, dest);//构建目标路径,递归复制文件
+                    if (CopyFolder(folder, dest) == 0)//构建目标路径,递归复制文件
+                    {
+                        return 0;
+                    }
                 }
 
                 return 1;

@@ -1,6 +1,7 @@
 using System;
 using System.Security.Cryptography;
 using System.Text;
+using ZXCommonUtils.Log;
 
 namespace ZXCommonUtils.Encryption
 {
@@ -30,8 +31,9 @@ namespace ZXCommonUtils.Encryption
                 var enBytes = transform.TransformFinalBlock(bytes, 0, bytes.Length);
                 return Convert.ToBase64String(enBytes);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                ZXConsole.Error("AESEncryptString Exception:" + e.Message);
             }
             return "";
         }
@@ -62,8 +64,9 @@ namespace ZXCommonUtils.Encryption
 
                 return Encoding.UTF8.GetString(deByres).TrimEnd('\0');
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                ZXConsole.Error("AESDecryptString Exception:" + e.Message);
             }
             return "";
         }

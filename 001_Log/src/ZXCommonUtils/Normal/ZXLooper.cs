@@ -67,7 +67,7 @@ namespace ZXCommonUtils.Normal
                     }
                     resetEvent.WaitOne();
                 }
-            });
+            }, TaskCreationOptions.LongRunning);
         }
 
         public void AppendMessage(T message)

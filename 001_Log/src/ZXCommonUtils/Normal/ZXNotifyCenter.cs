@@ -37,7 +37,7 @@ namespace ZXCommonUtils.Normal
             {
                 var temp = new List<Action<Object>>();
                 temp.Add(callback);
-                observeDict.TryAdd(key, temp);
+                observeDict.AddOrUpdate(key, temp, (k, list) => { list.Add(callback); return list; });
             }
         }
 
@@ -73,7 +73,7 @@ namespace ZXCommonUtils.Normal
                 if (item.Key == msg)
                 {
                     var list = item.Value;
-                    foreach (var actionItem in list)
+                    foreach (var actionItem in list.ToArray())
                     {
                         Task.Factory.StartNew(() =>
                         {
