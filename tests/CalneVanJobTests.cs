@@ -152,6 +152,13 @@ public class CalneVanJobTests
             Press(FindMsg(window, "左边"), "button2");
             Controller.WaitFor("Cancle", "dialog");
 
+            // 左键取消后倒计时停下，会话不断开
+            Controller.Send("DialogModule", "OpenDialog", "dialog", new JObject { { "content", "取消倒计时" }, { "leftbtn", "取消" }, { "enabletimer", true }, { "countdown", 1 } });
+            Assert.True(TestUtil.Until(() => FindMsg(window, "取消倒计时") != null));
+            Press(FindMsg(window, "取消倒计时"), "button2");
+            Thread.Sleep(3000);
+            Assert.Equal(0, host.ClosedByClient);
+
             // 倒计时到 0 时断开会话
             Controller.Send("DialogModule", "OpenDialog", "dialog", new JObject { { "content", "即将断开" }, { "enabletimer", true }, { "countdown", 2 } });
             Assert.True(TestUtil.Until(() => FindMsg(window, "即将断开") != null));
@@ -190,7 +197,10 @@ public class CalneVanJobTests
             var before = window.EventLogPath;
             Controller.Send("NotificationModule", "ForceUploadPackage", "force", "force");
             Assert.Equal(before, Controller.WaitFor("UploadPackage", "force")["data"].Value<string>("filepath"));
+            Assert.Equal(0, Controller.WaitFor("ForceUploadPackage", "force").Value<int>("code"));
             Assert.NotEqual(before, window.EventLogPath);
+            Controller.Send("NotificationModule", "ForceUploadPackage", "nobody", "nobody");
+            Assert.Equal(1, Controller.WaitFor("ForceUploadPackage", "nobody").Value<int>("code"));
             App.Close("force");
         }
     }
@@ -265,6 +275,8 @@ public class CalneVanJobTests
             var window = App.Open("hang", App.Session("hang", host.Port, "own", 120));
             var bar = window.pinConnectionForm.pinConnectionBar;
             var icon = App.Field<PictureBox>(bar, "handupIcon");
+            // 每次 Tick 减 1000 毫秒，定时器就得每秒一次
+            Assert.Equal(1000, App.OnUi(() => App.Field<System.Windows.Forms.Timer>(bar, "handupTimer").Interval));
 
             // 关着时：先同步挂机状态，再选挂机时长
             App.Click(icon);

@@ -9,6 +9,7 @@ using CalneVan.Config;
 using CalneVan.Config.CalneVan.Config;
 using CalneVan.Enums;
 using CalneVan.Model;
+using CalneVan.Module;
 using CalneVan.Util;
 using CalneVan.Utils.Helpers;
 using MSTSCLib;
@@ -62,6 +63,12 @@ public class CalneVanTests
         Assert.True(task.Wait(1000));
         TaskHelpers.FireTag(tag);
         Assert.Equal(1, runs);
+    }
+
+    [Fact]
+    public void StartSTATaskEndsWhenItsActionReturns()
+    {
+        Assert.True(RDPControllerManagerModule.StartSTATask(() => { }).Wait(5000));
     }
 
     [Fact]
@@ -138,6 +145,20 @@ public class CalneVanTests
         LogHelper.SaveTextToFile("after backup", folder);
         Assert.Equal("after backup" + Environment.NewLine, File.ReadAllText(Path.Combine(folder, "log.txt")));
         Assert.Equal(1024 * 1024 + 1, new FileInfo(Directory.GetFiles(folder, "backup_log_*.txt").Single()).Length);
+
+        // log.txt 是个目录、写不进去时：这次失败不再记回日志，否则写失败、记日志、再写失败一直循环
+        var logFile = Path.Combine(FilePathConfig.LogPath(), "log.txt");
+        lock (LockHelpers.GetPathLock(FilePathConfig.LogPath()))
+        {
+            File.Move(logFile, logFile + "." + mark);
+            Directory.CreateDirectory(logFile);
+        }
+        LogHelper.Warn("Test", "Warn", "lost-" + mark);
+        Thread.Sleep(500);
+        Directory.Delete(logFile);
+        LogHelper.Warn("Test", "Warn", "back-" + mark);
+        Assert.True(TestUtil.Until(() => File.Exists(logFile) && log().Contains("back-" + mark)));
+        Assert.DoesNotContain("SaveTextToFile", log());
     }
 
     [Fact]

@@ -45,8 +45,13 @@ namespace CalneVan.Module
                                 var tempLogFilePath = RDPUIHelper.mRDPControllerMap[vpsId].EventLogPath;
                                 RDPUIHelper.mRDPControllerMap[vpsId].EventLogPath = Path.Combine(AppHanderHolder.WorkLogPath, $"{vpsId}_{form.sessionId}_{TimeModel.CurTime}");
                                 this.UploadPackage(vpsId, tempLogFilePath);
+                                promise.Resolve(0, null);
                             }
                     ));
+                }
+                else
+                {
+                    promise.Resolve(1, null);
                 }
             }));
         }

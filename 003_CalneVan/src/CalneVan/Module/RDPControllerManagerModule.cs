@@ -185,6 +185,7 @@ namespace CalneVan.Module
                 try
                 {
                     func();
+                    tcs.SetResult();
                 }
                 catch (Exception e)
                 {

@@ -265,6 +265,10 @@ namespace CalneVan.Controls
         {
             try
             {
+                if (EnableTimer)
+                {
+                    timer1.Enabled = false;
+                }
                 if (CloseMethod != null)
                 {
                     this.CloseMethod();
@@ -336,11 +340,12 @@ namespace CalneVan.Controls
         //切换线路
         private void button3_Click(object sender, EventArgs e)
         {
-            int currentLine = GetSeletedLine();
-            if (currentLine + 1 > clientForm.clientRdpConfig.linesInfo.Count - 1)
+            int currentLine = GetSeletedLine() + 1;
+            if (currentLine > clientForm.clientRdpConfig.linesInfo.Count - 1)
             {
                 currentLine = 0;
             }
+            LocalStorageModel.SetLocalStorage(clientForm.VpsId + "_Line", currentLine.ToString(), true);
             List<LineInfo> lists = clientForm.clientRdpConfig.linesInfo;
             clientForm.clientRdpConfig.Hostname = lists[currentLine].HostName;
             clientForm.clientRdpConfig.Port = lists[currentLine].Port;

@@ -273,7 +273,7 @@ namespace CalneVan.View.Controls
             handupTitle.ForeColor = Color.White;
             handupTitle.Location = new Point(handupIcon.Width, (handUpBox.Height - handupIcon.Height) / 2);
             handupTimer.Tick += HandupTimer_Tick;
-            handupTimer.Interval += 1000;
+            handupTimer.Interval = 1000;
 
 
             if (totalMilliseconds > (1000 * 60))
@@ -971,7 +971,7 @@ namespace CalneVan.View.Controls
             }
             catch (Exception)
             {
-                parent.Controls.RemoveAt(0);
+                parent.Controls.Remove(displaySetting);
             }
         }
 
@@ -1017,7 +1017,7 @@ namespace CalneVan.View.Controls
             }
             catch (Exception err)
             {
-                parent.Controls.RemoveAt(0);
+                parent.Controls.Remove(displaySetting);
                 LogHelper.Exception(Tag, "ChangeResolutionRatio", err.Message);
             }
         }
@@ -1037,7 +1037,7 @@ namespace CalneVan.View.Controls
             }
             catch (Exception err)
             {
-                parent.Controls.RemoveAt(0);
+                parent.Controls.Remove(displaySetting);
                 LogHelper.Exception(Tag, "PictureBox_Click", err.Message);
             }
         }

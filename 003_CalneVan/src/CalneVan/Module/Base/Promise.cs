@@ -31,7 +31,7 @@ namespace CalneVan.Module.Base
 
         public void Reject(string code, string message)
         {
-            this.reject.Invoke(code, message);
+            this.reject?.Invoke(code, message);
         }
 
         public void Reject(string code, Exception exception)

@@ -58,7 +58,7 @@ namespace CalneVan.View.Controls
 
             ((RadioButton)sender).Checked = true;
 
-            ChangeTitle.Invoke(line);
+            ChangeTitle.Invoke(Line);
         }
 
 

@@ -66,8 +66,6 @@ namespace CalneVan.View.Forms
             hideBox.MouseClick += HideBox_MouseClick;
             hideBox.MouseMove += HideBox_MouseClick;
 
-            pinConnectionBar.Location = new Point((this.Width - pinConnectionBar.Width) / 2, 0);
-
             pinConnectionBar.centerBox.MouseMove += CenterBox_MouseMove;
 
             pinConnectionBar.centerBox.MouseLeave += CenterBox_MouseLeave;
@@ -76,6 +74,7 @@ namespace CalneVan.View.Forms
 
             this.Width = pinConnectionBar.Width;
             this.Height = pinConnectionBar.Height;
+            pinConnectionBar.Location = new Point((this.Width - pinConnectionBar.Width) / 2, 0);
 
             GraphicsPath path = new GraphicsPath();
 

@@ -101,7 +101,8 @@ namespace CalneVan.Utils.Helpers
             }
             catch (Exception e)
             {
-                Exception(LogHelper.Tag, "SaveTextToFile", e.Message);
+                // 日志本身写不进去时只打到控制台，不再走日志队列：否则写失败、记日志、再写失败会一直循环
+                Console.WriteLine(LogHelper.Tag + " SaveTextToFile:" + e.Message);
             }
         }
     }
