@@ -71,6 +71,10 @@ public class ZXMessageCenterTests
 
         Center.Send(clientId, "to-server");
         Assert.True(TestUtil.Until(() => atServer.Any(m => m.Body == "to-server")));
+        // 超过 4096 字节的中文消息，有字符跨在两块之间
+        var chinese = string.Concat(Enumerable.Repeat("中文消息", 1000));
+        Center.Send(clientId, chinese);
+        Assert.True(TestUtil.Until(() => atServer.Any(m => m.Body == chinese)));
         Center.Send(serverId, "to-client");
         Assert.True(TestUtil.Until(() => atClient.Any(m => m.Body == "to-client")));
         Center.UnRegist(clientId, null);

@@ -119,6 +119,8 @@ namespace ZXMessageCenterNS
         {
             int BUFFERSIZE = 4096;
             byte[] recvByte = new byte[BUFFERSIZE];
+            char[] recvChars = new char[Encoding.UTF8.GetMaxCharCount(BUFFERSIZE)];
+            Decoder decoder = Encoding.UTF8.GetDecoder(); //块尾被截断的多字节字符留到下一块再转换
             StringBuilder combinedSb = new StringBuilder();
 
             while (true)
@@ -129,9 +131,9 @@ namespace ZXMessageCenterNS
                     int rcvLength = await receive(recvByte); //接收消息
                     if (rcvLength > 0)
                     {
-                        var recvString = Encoding.UTF8.GetString(recvByte); //转换为字符串
-                        combinedSb.Append(recvString);
-                        if (rcvLength == BUFFERSIZE) continue; //如果未接收完成，继续接收
+                        var charCount = decoder.GetChars(recvByte, 0, rcvLength, recvChars, 0); //转换为字符串
+                        combinedSb.Append(recvChars, 0, charCount);
+                        if (rcvLength == BUFFERSIZE && recvByte[BUFFERSIZE - 1] != 0) continue; //如果未接收完成，继续接收
 
                         var stringSplit = combinedSb.ToString().TrimEnd('\0').Split('\0');
                         combinedSb.Clear();
