@@ -106,7 +106,7 @@ namespace ZXMessageCenterNS
 
         public void Stop()
         {
-            serverSocket?.Disconnect(true);
+            if (serverSocket?.Connected == true) serverSocket.Disconnect(true); //监听中的套接字没有连接，Disconnect 会抛异常
             serverSocket?.Dispose();
         }
 

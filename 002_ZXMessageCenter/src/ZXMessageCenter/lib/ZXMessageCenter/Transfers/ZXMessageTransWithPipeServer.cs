@@ -54,6 +54,7 @@ namespace ZXMessageCenterNS
                     ZXMessageTransfer.WhileRead(async (recvByte) =>
                     {
                         int receiveNumber = await serverStream.ReadAsync(recvByte, 0, recvByte.Length);
+                        if (receiveNumber == 0 && serverStreamDict.TryRemove(endpoint, out _)) serverStream.Dispose(); //客户端断开
                         return receiveNumber;
                     }, OnReceiveMessage);
 
@@ -78,6 +79,7 @@ namespace ZXMessageCenterNS
                     return false;
                 }
                 var dataBytes = Encoding.UTF8.GetBytes(message.Body);
+                var written = false; //等待连接的管道也在字典里，只有真的写出去才算成功
                 foreach (var item in serverStreamDict)
                 {
                     var tmpStream = item.Value;
@@ -91,10 +93,11 @@ namespace ZXMessageCenterNS
                     if (tmpStream?.IsConnected == true)
                     {
                         tmpStream?.Write(dataBytes, 0, dataBytes.Length);
+                        written = true;
                     }
                 }
 
-                return true;
+                return written;
             }
             catch (Exception e)
             {

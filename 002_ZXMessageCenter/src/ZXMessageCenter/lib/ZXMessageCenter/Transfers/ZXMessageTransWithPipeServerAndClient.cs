@@ -21,7 +21,7 @@ namespace ZXMessageCenterNS
         public override void Close()
         {
             pipeClient?.Dispose();
-            pipeServer?.Disconnect();
+            if (pipeServer?.IsConnected == true) pipeServer.Disconnect(); //还在等客户端时 Disconnect 会抛异常
             pipeServer?.Dispose();
         }
 
@@ -48,12 +48,14 @@ namespace ZXMessageCenterNS
                 while (true)
                 {
                     pipeServer = new NamedPipeServerStream(serverPipeName, PipeDirection.InOut, 3, System.IO.Pipes.PipeTransmissionMode.Message, PipeOptions.None);
+                    var server = pipeServer; //下一轮 pipeServer 换成新的等待实例，这个连接读自己的管道
                     pipeServer.WaitForConnection();
                     try
                     {
                         ZXMessageTransfer.WhileRead(async (recvByte) =>
                         {
-                            int receiveNumber = await pipeServer.ReadAsync(recvByte,0,recvByte.Length);
+                            int receiveNumber = await server.ReadAsync(recvByte,0,recvByte.Length);
+                            if (receiveNumber == 0) server.Dispose(); //客户端断开，释放这个管道实例
                             return receiveNumber;
                         }, OnReceiveMessage);
                         Log.ZXConsole.Info("DisConnected.");

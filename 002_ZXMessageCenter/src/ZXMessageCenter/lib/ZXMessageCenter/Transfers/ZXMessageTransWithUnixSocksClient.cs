@@ -19,7 +19,7 @@ namespace ZXMessageCenterNS
         public override void Close()
         {
             Log.ZXConsole.Info("ZXMessageTransWithUnixSocksClient Close socket.");
-            socket?.Disconnect(true);
+            if (socket?.Connected == true) socket.Disconnect(true); //没连上或已断开时 Disconnect 会抛异常
             socket?.Dispose();
         }
 
