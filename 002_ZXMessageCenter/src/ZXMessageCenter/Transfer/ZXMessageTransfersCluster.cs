@@ -52,9 +52,8 @@ namespace ZXMessageCenterNS
 
         ZXMessageTransfer dispatchSender(string key)
         {
-            if (transferDict.ContainsKey(key))
+            if (transferDict.TryGetValue(key, out var sender)) //查键和取值之间，通道可能已被断开移除
             {
-                var sender = transferDict[key];
                 return sender;
             }
             return null;
@@ -100,11 +99,11 @@ namespace ZXMessageCenterNS
         /// </summary>
         public void Regist(string transferID, ZXMessageTransfer transfer)
         {
-            transfer?.SetTransferID(transferID);
-            transfer?.Connect();
-            transfer?.StartMessageLoop();
             if (!transferDict.ContainsKey(transferID))
             {
+                transfer?.SetTransferID(transferID);
+                transfer?.Connect();
+                transfer?.StartMessageLoop();
                 transferDict.TryAdd(transferID, transfer);
             }
             else
@@ -153,9 +152,9 @@ namespace ZXMessageCenterNS
         /// </summary>
         public void CloseTransfer(string transferid)
         {
-            if (transferDict.ContainsKey(transferid))
+            if (transferDict.TryGetValue(transferid, out var transfer))
             {
-                transferDict[transferid].Close();
+                transfer.Close();
                 transferDict.TryRemove(transferid, out _);
             }
         }

@@ -6,7 +6,7 @@ namespace ZXMessageCenterNS
 {
     public class ZXMessageCenter
     {
-        private static ZXMessageCenter _instance;
+        private static ZXMessageCenter _instance = new ZXMessageCenter();
         public static ZXMessageCenter Instance
         {
             get
