@@ -60,8 +60,9 @@ namespace CalneVan.Module
                     promise.Resolve(1, "1");
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                promise.Reject(ex);
             }
         }
 

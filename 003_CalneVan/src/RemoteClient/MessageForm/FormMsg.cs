@@ -238,6 +238,12 @@ namespace CalneVan.Controls
 
         private void ClientForm_SizeChanged(object? sender, EventArgs e)
         {
+            //弹框已从窗体移除，不再跟随窗体大小
+            if (this.Parent == null)
+            {
+                clientForm.SizeChanged -= ClientForm_SizeChanged;
+                return;
+            }
             this.PopPostion(position);
         }
 

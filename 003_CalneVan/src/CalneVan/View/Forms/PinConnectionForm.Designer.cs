@@ -58,7 +58,7 @@ namespace CalneVan.View.Forms
             hideBox.Width = 100;
             hideBox.Height = 8;
             // win7系统切换到其他窗口就会导致顶部条隐藏
-            if (GetCurrentSysVersion() <= 7)
+            if (Environment.OSVersion.Version < new Version(6, 2))
             {
                 hideBox.Height = 10;
             }

@@ -521,7 +521,9 @@ namespace CalneVan.Forms
                 EventLogPath = Path.Combine(AppHanderHolder.WorkLogPath, VpsId + "_" + sessionId + "_" + TimeModel.CurTime);
                 Enum.TryParse(data.Value<string>("securityPolicyConfig.copyContentToLocal", string.Empty), out copyContentToVps);
                 Enum.TryParse(data.Value<string>("securityPolicyConfig.uploadFile", string.Empty), out uploadFile);
+                this.SizeChanged -= RemoteClientForm_SizeChanged;
                 this.SizeChanged += new EventHandler(RemoteClientForm_SizeChanged);
+                this.Resize -= RemoteClientForm_Resize;
                 this.Resize += new EventHandler(RemoteClientForm_Resize);
                 this.ControlAdded += RemoteClientForm_ControlAdded;
                 WriteInfoFile();
@@ -610,7 +612,7 @@ namespace CalneVan.Forms
                     hideBox.Width = 100;
                     hideBox.Height = 8;
                     hideBox.BackColor = Color.FromArgb(58, 67, 79);
-                    if (GetCurrentSysVersion() <= 7)
+                    if (Environment.OSVersion.Version < new Version(6, 2))
                     {
                         hideBox.Height = 10;
                     }
@@ -722,7 +724,9 @@ namespace CalneVan.Forms
 
                 panelbg.Dock = DockStyle.Fill;
                 panelbg.BackColor = System.Drawing.Color.Black;
+                panelbg.SizeChanged -= Panelbg_SizeChanged;
                 panelbg.SizeChanged += Panelbg_SizeChanged;
+                this.SizeChanged -= RemoteClientForm_SizeChanged;
                 this.SizeChanged += new EventHandler(RemoteClientForm_SizeChanged);
                 labeltxt.BackColor = Color.FromArgb(17, 17, 17);
                 labeltxt.Height = 65;
@@ -1458,6 +1462,7 @@ namespace CalneVan.Forms
                                 }
 
                                 tcs.SetResult(true);//保留远程窗口
+                                IsClosing = false;
                             });
                         }
                         else
