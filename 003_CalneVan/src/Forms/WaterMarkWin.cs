@@ -26,7 +26,7 @@ public class WaterMarkWin : Form
 
     private void _sc_SizeChanged(object? sender, System.EventArgs e)
     {
-        Size = _sc.Size;
+        Size = new(_sc.Width, _sc.Height - 30);
     }
 
     /// <summary>
@@ -113,6 +113,11 @@ public class WaterMarkWin : Form
         graph.DrawString(text, f, sb, rectf, format);
 
         graph.Dispose();
+        graph1.Dispose();
+        bm.Dispose();
+        f.Dispose();
+        sb.Dispose();
+        format.Dispose();
 
         return bitmap;
     }

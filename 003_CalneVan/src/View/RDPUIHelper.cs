@@ -169,6 +169,8 @@ public static class RDPUIHelper
             current.EventLogPath = Path.Combine(AppHanderHolder.WorkLogPath, current.VpsId + "_"+current.sessionId+"_" + TimeModel.CurTime);
             current.WriteInfoFile();
             //重置
+            dirName = Path.Combine(current.EventLogPath, "resource");
+            fileName = Path.Combine(dirName, clientIp + ".jpg");
         }
         if (!Directory.Exists(dirName))
         {

@@ -578,7 +578,7 @@ namespace CalneVan.View.Controls
             {
                 formMsg = new FormMsg(para, parent, close, confirm, null, false);
                 formMsg.Name = formMsgStruct.Name ?? "FormMsg";
-                formMsg.Location = new Point((parent.Width - Width) / 2, (parent.Height - Height) / 2);
+                formMsg.Location = new Point((parent.Width - formMsg.Width) / 2, (parent.Height - formMsg.Height) / 2);
                 parent.Controls.Add(formMsg);
             }));
             return formMsg;
@@ -737,7 +737,7 @@ namespace CalneVan.View.Controls
 
         public void UpdateHandTime()
         {
-            TimeSpan timeSpan = TimeSpan.FromMilliseconds(remainingMilliseconds);
+            TimeSpan timeSpan = TimeSpan.FromMilliseconds(parent.settings.HangUpExpireTs - parent.settings.NowTs);
             int days = timeSpan.Hours;
             if (timeSpan.Days > 0)
             {
@@ -952,8 +952,9 @@ namespace CalneVan.View.Controls
                 displaySetting.button2.Click += Button2_Click1;
                 displaySetting.Focus();
             }
-            catch (Exception)
+            catch (Exception err)
             {
+                LogHelper.Exception(Tag, "SettingBox_Click", err.Message);
             }
         }
 
@@ -1056,6 +1057,7 @@ namespace CalneVan.View.Controls
             pots[2] = new PointF(leftBox.Width, leftBox.Height);
             SolidBrush myBrush = new SolidBrush(ColorTranslator.FromHtml("#3A434F"));
             g.FillPolygon(myBrush, pots);
+            myBrush.Dispose();
 
         }
 
@@ -1073,6 +1075,7 @@ namespace CalneVan.View.Controls
             pots[2] = new PointF(0, leftBox.Height);
             SolidBrush myBrush = new SolidBrush(ColorTranslator.FromHtml("#3A434F"));
             g.FillPolygon(myBrush, pots);
+            myBrush.Dispose();
         }
 
         /// <summary>
