@@ -122,6 +122,8 @@ public class CalneVanTests
         LocalStorageModel.Queue(key, new JObject { { "n", 1 } }, item => { Interlocked.Increment(ref tries); return false; }, 3);
         Assert.True(TestUtil.Until(() => LocalStorageModel.GetLocalStorage("Queue_" + key) == "{}"));
         Assert.Equal(3, tries);
+        // 换一个 key：上一个处理任务可能还没退出，同一个 key 不会再起处理任务
+        key += "b";
         LocalStorageModel.Queue(key, new JObject { { "n", 2 } }, item => { Interlocked.Increment(ref tries); return item.Value<int>("n") == 2; });
         Assert.True(TestUtil.Until(() => LocalStorageModel.GetLocalStorage("Queue_" + key) == "{}"));
         Assert.Equal(4, tries);
