@@ -130,7 +130,7 @@ namespace ZXMessageCenterNS
                     }
                     catch (Exception e)
                     {
-                        Log.ZXConsole.Error(e.Message);
+                        ZXConsole.Error(e.Message);
                         return;
                     }
                 }
@@ -156,7 +156,7 @@ namespace ZXMessageCenterNS
             }
             catch (Exception e)
             {
-                Log.ZXConsole.Error(e.Message);
+                ZXConsole.Error(e.Message);
             }
             finally
             {

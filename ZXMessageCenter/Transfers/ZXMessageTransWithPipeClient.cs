@@ -21,7 +21,7 @@ namespace ZXMessageCenterNS
         public override void Close()
         {
             isClose = true;
-            Log.ZXConsole.WriteLine("ZXMessageTransWithPipeClient Close");
+            ZXConsole.WriteLine("ZXMessageTransWithPipeClient Close");
             clientStream.Dispose();
         }
 
@@ -33,9 +33,9 @@ namespace ZXMessageCenterNS
                 var endpoint = CreateAnEndpointid();
                 try
                 {
-                    Log.ZXConsole.WriteLine("Connecting to server.");
+                    ZXConsole.WriteLine("Connecting to server.");
                     clientStream.Connect(30000);
-                    Log.ZXConsole.WriteLine("Connected to server.");
+                    ZXConsole.WriteLine("Connected to server.");
                     CurrentNumberOfConnections++;
                     OnConnect(endpoint);
                     ZXMessageTransfer.WhileRead(async (recvByte) =>
@@ -46,7 +46,7 @@ namespace ZXMessageCenterNS
                 }
                 catch (Exception e)
                 {
-                    Log.ZXConsole.Error(e.Message);
+                    ZXConsole.Error(e.Message);
                 }
                 finally
                 {
@@ -61,7 +61,7 @@ namespace ZXMessageCenterNS
             {
                 if (!IsConnected)
                 {
-                    Log.ZXConsole.Error("ZXMessageTransWithPipeClient SendMessageImpl : IsConnected = false");
+                    ZXConsole.Error("ZXMessageTransWithPipeClient SendMessageImpl : IsConnected = false");
                     return false;
                 }
                 var dataBytes = Encoding.UTF8.GetBytes(message.Body);
@@ -70,7 +70,7 @@ namespace ZXMessageCenterNS
             }
             catch (Exception e)
             {
-                Log.ZXConsole.Error("ZXMessageTransWithPipeClient SendMessageImpl Exception:"+e.Message);
+                ZXConsole.Error("ZXMessageTransWithPipeClient SendMessageImpl Exception:"+e.Message);
                 return false;
             }
         }

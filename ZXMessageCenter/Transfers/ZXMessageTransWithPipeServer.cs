@@ -28,7 +28,7 @@ namespace ZXMessageCenterNS
             }
             catch (Exception e)
             {
-                Log.ZXConsole.WriteLine("Connect Exception:" + e.Message);
+                ZXConsole.WriteLine("Connect Exception:" + e.Message);
                 throw;
             }
         }
@@ -43,11 +43,11 @@ namespace ZXMessageCenterNS
                 var endpoint = CreateAnEndpointid();
                 try
                 {
-                    Log.ZXConsole.WriteLine("Waiting for connect.");
+                    ZXConsole.WriteLine("Waiting for connect.");
                     serverStreamDict.TryAdd(endpoint, serverStream);
                     serverStream.WaitForConnection();
                     CurrentNumberOfConnections++;
-                    Log.ZXConsole.WriteLine("Client connected.");
+                    ZXConsole.WriteLine("Client connected.");
                     OnConnect(endpoint);
                     listenForConnection();
 
@@ -61,7 +61,7 @@ namespace ZXMessageCenterNS
                 }
                 catch (Exception e)
                 {
-                    Log.ZXConsole.Error("ZXMessageTransWithPipeServer listenForConnection:" + e.Message);
+                    ZXConsole.Error("ZXMessageTransWithPipeServer listenForConnection:" + e.Message);
                 }
                 finally
                 {
@@ -101,14 +101,14 @@ namespace ZXMessageCenterNS
             }
             catch (Exception e)
             {
-                Log.ZXConsole.Error("ZXMessageTransWithPipeServer SendMessageImpl:" + e.Message);
+                ZXConsole.Error("ZXMessageTransWithPipeServer SendMessageImpl:" + e.Message);
                 return false;
             }
         }
 
         public override void Close()
         {
-            Log.ZXConsole.WriteLine("ZXMessageTransWithPipeServer Close");
+            ZXConsole.WriteLine("ZXMessageTransWithPipeServer Close");
             foreach (var item in serverStreamDict)
             {
                 if (item.Value.IsConnected)

@@ -32,14 +32,14 @@ namespace ZXMessageCenterNS
                 try
                 {
                     pipeClient = new NamedPipeClientStream(".", clientPipeName, PipeDirection.InOut, PipeOptions.None);
-                    Log.ZXConsole.Info("Connecting to server...");
+                    ZXConsole.Info("Connecting to server...");
                     pipeClient.Connect(30000);
                     IsConnected = true;
-                    Log.ZXConsole.Info("Connected.");
+                    ZXConsole.Info("Connected.");
                 }
                 catch (Exception e)
                 {
-                    Log.ZXConsole.Error("Connecting ex:" + e.Message);
+                    ZXConsole.Error("Connecting ex:" + e.Message);
                 }
             });
 
@@ -58,12 +58,12 @@ namespace ZXMessageCenterNS
                             if (receiveNumber == 0) server.Dispose(); //客户端断开，释放这个管道实例
                             return receiveNumber;
                         }, OnReceiveMessage);
-                        Log.ZXConsole.Info("DisConnected.");
+                        ZXConsole.Info("DisConnected.");
                     }
                     catch (Exception e)
                     {
-                        Log.ZXConsole.Error("ReceiveMessage ex:" + e.Message);
-                        Log.ZXConsole.Error("DisConnected.");
+                        ZXConsole.Error("ReceiveMessage ex:" + e.Message);
+                        ZXConsole.Error("DisConnected.");
                     }
                 }
             });
@@ -79,7 +79,7 @@ namespace ZXMessageCenterNS
             }
             catch (Exception e)
             {
-                Log.ZXConsole.Error("SendMessageImpl Exception：" + e.Message);
+                ZXConsole.Error("SendMessageImpl Exception：" + e.Message);
                 return false;
             }
         }

@@ -18,7 +18,7 @@ namespace ZXMessageCenterNS
 
         public override void Close()
         {
-            Log.ZXConsole.Info("ZXMessageTransWithUnixSocksClient Close socket.");
+            ZXConsole.Info("ZXMessageTransWithUnixSocksClient Close socket.");
             if (socket?.Connected == true) socket.Disconnect(true); //没连上或已断开时 Disconnect 会抛异常
             socket?.Dispose();
         }
@@ -33,11 +33,11 @@ namespace ZXMessageCenterNS
                 }
                 try
                 {
-                    Log.ZXConsole.Info("Connecting to server.");
+                    ZXConsole.Info("Connecting to server.");
                     socket = new Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.IP);
                     var endPoint = new UnixEndPoint(serverLocation);
                     socket.Connect(endPoint);
-                    Log.ZXConsole.Info("Connected to server.");
+                    ZXConsole.Info("Connected to server.");
                     CurrentNumberOfConnections++;
                     OnConnect(serverLocation);
                     ZXMessageTransfer.WhileRead(async (recvByte) =>
@@ -50,7 +50,7 @@ namespace ZXMessageCenterNS
                 }
                 catch (Exception e)
                 {
-                    Log.ZXConsole.Error("ZXMessageTransWithUnixSocksClient Connect:" + e.Message);
+                    ZXConsole.Error("ZXMessageTransWithUnixSocksClient Connect:" + e.Message);
                 }
                 finally
                 {
@@ -80,7 +80,7 @@ namespace ZXMessageCenterNS
             }
             catch (Exception e)
             {
-                Log.ZXConsole.Error("ZXMessageTransWithUnixSocksClient SendMessageImpl Exception:" + e.Message);
+                ZXConsole.Error("ZXMessageTransWithUnixSocksClient SendMessageImpl Exception:" + e.Message);
                 return false;
             }
 

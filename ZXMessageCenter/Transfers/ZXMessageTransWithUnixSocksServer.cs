@@ -35,14 +35,14 @@ namespace ZXMessageCenterNS
                 socketServer.Start((socket) =>
                 {
                     string key = socket.GetHashCode().ToString();
-                    Log.ZXConsole.Info(System.DateTime.Now.ToString()  + "|服务器:和客户端:" + key + " 建立连接！");
+                    ZXConsole.Info(System.DateTime.Now.ToString()  + "|服务器:和客户端:" + key + " 建立连接！");
                     CurrentNumberOfConnections++;
                     clientsDict.TryAdd(key, socket);
                     OnConnect(key);
                 }, (socket) =>
                 {
                     string key = socket.GetHashCode().ToString();
-                    Log.ZXConsole.Info(System.DateTime.Now.ToString() + "|服务器:和客户端:" + key + " 断开连接！");
+                    ZXConsole.Info(System.DateTime.Now.ToString() + "|服务器:和客户端:" + key + " 断开连接！");
                     CurrentNumberOfConnections--;
                     if (clientsDict.ContainsKey(key))
                     {
@@ -74,7 +74,7 @@ namespace ZXMessageCenterNS
             }
             catch (Exception e)
             {
-                Log.ZXConsole.Error("SendMessageImpl Exception：" + e.Message);
+                ZXConsole.Error("SendMessageImpl Exception：" + e.Message);
                 return false;
             }
 

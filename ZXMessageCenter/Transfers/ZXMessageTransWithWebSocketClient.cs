@@ -23,7 +23,7 @@ namespace ZXMessageCenterNS
         {
             socketClient.OnOpen += (sender, e) =>
             {
-                Log.ZXConsole.Info(System.DateTime.Now.ToString() + "|客户端:和服务器:" + location + " 建立WebSock连接！");
+                ZXConsole.Info(System.DateTime.Now.ToString() + "|客户端:和服务器:" + location + " 建立WebSock连接！");
                 CurrentNumberOfConnections++;
                 OnConnect(location);
             };
@@ -37,7 +37,7 @@ namespace ZXMessageCenterNS
 
             socketClient.OnClose += (sender, e) =>
             {
-                Log.ZXConsole.Info(System.DateTime.Now.ToString() + "|客户端:和服务器:" + location + " 断开WebSock连接！");
+                ZXConsole.Info(System.DateTime.Now.ToString() + "|客户端:和服务器:" + location + " 断开WebSock连接！");
                 CurrentNumberOfConnections--;
                 OnDisConnect();
 
@@ -55,7 +55,7 @@ namespace ZXMessageCenterNS
             }
             catch (Exception e)
             {
-                Log.ZXConsole.Error(System.DateTime.Now.ToString()+"|SendMessageImpl exception:" + e.Message);
+                ZXConsole.Error(System.DateTime.Now.ToString()+"|SendMessageImpl exception:" + e.Message);
                 return false;
             }
         }

@@ -30,7 +30,7 @@ namespace ZXMessageCenterNS
                 socket.OnOpen = () =>
                 {
                     string key = string.Concat(socket.ConnectionInfo.ClientIpAddress, ":", socket.ConnectionInfo.ClientPort.ToString());
-                    Log.ZXConsole.Info(System.DateTime.Now.ToString()  + "|服务器:和客户端:" + key + " 建立WebSock连接！");
+                    ZXConsole.Info(System.DateTime.Now.ToString()  + "|服务器:和客户端:" + key + " 建立WebSock连接！");
                     CurrentNumberOfConnections++;
                     websocketClientDict.TryAdd(key, socket);
                     OnConnect(key);
@@ -39,7 +39,7 @@ namespace ZXMessageCenterNS
                 socket.OnClose = () =>
                 {
                     string key = string.Concat(socket.ConnectionInfo.ClientIpAddress, ":", socket.ConnectionInfo.ClientPort.ToString());
-                    Log.ZXConsole.Info(System.DateTime.Now.ToString()  + "|服务器:和客户端:" + key + " 断开WebSock连接！");
+                    ZXConsole.Info(System.DateTime.Now.ToString()  + "|服务器:和客户端:" + key + " 断开WebSock连接！");
                     CurrentNumberOfConnections--;
                     if (websocketClientDict.ContainsKey(key))
                     {
@@ -70,7 +70,7 @@ namespace ZXMessageCenterNS
             }
             catch (Exception e)
             {
-                Log.ZXConsole.Error("SendMessageImpl Exception：" + e.Message);
+                ZXConsole.Error("SendMessageImpl Exception：" + e.Message);
                 return false;
             }
         }
