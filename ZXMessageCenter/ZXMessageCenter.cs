@@ -65,7 +65,7 @@ namespace ZXMessageCenterNS
             transfersCluster.SendToEndPoint(endpoint, messageBody);
         }
 
-        public static void EnableConsoleLog(int logLevel = 15)
+        public static void EnableConsoleLog(int logLevel = ZXLogLevel.ALL)
         {
             ZXConsole.LogLevel = logLevel;
         }
