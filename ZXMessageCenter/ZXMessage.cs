@@ -37,8 +37,7 @@ namespace ZXMessageCenterNS
 
         public override string ToString()
         {
-            var data = JsonConvert.SerializeObject(this,Formatting.Indented);
-            return data;
+            return JsonConvert.SerializeObject(this,Formatting.Indented);
         }
 
         public void Send()

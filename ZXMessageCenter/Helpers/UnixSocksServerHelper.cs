@@ -144,9 +144,7 @@ namespace ZXMessageCenterNS
             {
                 ZXMessageTransfer.WhileRead(async (recvByte) =>
                 {
-                    int receiveNumber = 0;
-                    var tmp = new ArraySegment<byte>(recvByte);
-                    receiveNumber = await clientSocket.ReceiveAsync(tmp, SocketFlags.None);
+                    int receiveNumber = await clientSocket.ReceiveAsync(new ArraySegment<byte>(recvByte), SocketFlags.None);
                     if (receiveNumber == 0) onClose?.Invoke(clientSocket); //客户端断开
                     return receiveNumber;
                 }, (message) =>

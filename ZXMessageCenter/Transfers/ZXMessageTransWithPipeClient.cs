@@ -40,8 +40,7 @@ namespace ZXMessageCenterNS
                     OnConnect(endpoint);
                     ZXMessageTransfer.WhileRead(async (recvByte) =>
                     {
-                        int receiveNumber = await clientStream.ReadAsync(recvByte,0,recvByte.Length);
-                        return receiveNumber;
+                        return await clientStream.ReadAsync(recvByte,0,recvByte.Length);
                     }, OnReceiveMessage);
                 }
                 catch (Exception e)

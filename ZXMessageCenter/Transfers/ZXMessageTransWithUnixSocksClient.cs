@@ -42,10 +42,7 @@ namespace ZXMessageCenterNS
                     OnConnect(serverLocation);
                     ZXMessageTransfer.WhileRead(async (recvByte) =>
                     {
-                        int receiveNumber = 0;
-                        var tmp = new ArraySegment<byte>(recvByte);
-                        receiveNumber = await socket.ReceiveAsync(tmp, SocketFlags.None);
-                        return receiveNumber;
+                        return await socket.ReceiveAsync(new ArraySegment<byte>(recvByte), SocketFlags.None);
                     }, OnReceiveMessage);
                 }
                 catch (Exception e)
