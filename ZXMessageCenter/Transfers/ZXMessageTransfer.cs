@@ -109,7 +109,7 @@ namespace ZXMessageCenterNS
         /// </summary>
         public static string CreateAnEndpointid()
         {
-            return DateTime.Now.ToString("HHmmss00FF") + rd.Next(11, 99); ;
+            return DateTime.Now.ToString("HHmmss00FF") + rd.Next(11, 99);
         }
 
         /// <summary>
