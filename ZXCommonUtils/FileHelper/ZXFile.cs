@@ -52,8 +52,8 @@ namespace ZXCommonUtils.FileHelper
                     string srcFolderPath = srcFolderInfo.FullName;
                     FileInfo srcFileInfo = new FileInfo(file);
                     string srcFilePath = srcFileInfo.FullName;
-                    string temp = srcFilePath.Replace(srcFolderPath, "");
-                    string destFilePath = destFolder + temp;
+                    string relativePath = srcFilePath.Replace(srcFolderPath, "");
+                    string destFilePath = destFolder + relativePath;
 
                     switch (option)
                     {
