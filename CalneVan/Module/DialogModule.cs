@@ -1,4 +1,3 @@
-using CalneVan.Helpers;
 using CalneVan.Module.Base;
 using CalneVan.View;
 using CalneVan.View.Controls;

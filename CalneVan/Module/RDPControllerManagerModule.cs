@@ -1,7 +1,6 @@
 using CalneVan.Enums;
 using CalneVan.Forms;
 using CalneVan.Module.Base;
-using CalneVan.Msg;
 using CalneVan.Util;
 using CalneVan.Utils.Helpers;
 using CalneVan.View;

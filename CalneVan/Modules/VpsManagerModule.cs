@@ -1,5 +1,4 @@
 using CalneVan.Forms;
-using CalneVan.Helpers;
 using CalneVan.Model;
 using CalneVan.Module.Base;
 using CalneVan.Utils.Helpers;

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using CalneVan.Forms;
 
 using CalneVan.Model;
-using CalneVan.ServicesCenter;
 using CalneVan.Utils.Helpers;
 using CalneVan.View.Controls;
 using MSTSCLib;

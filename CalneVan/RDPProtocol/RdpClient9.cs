@@ -1,7 +1,6 @@
 using AxMSTSCLib;
 using CalneVan.Forms;
 using CalneVan.Model;
-using CalneVan.ServicesCenter;
 using CalneVan.Utils.Helpers;
 using CalneVan.View;
 using CalneVan.View.Controls;
