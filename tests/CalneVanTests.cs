@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading;
 using CalneVan;
 using CalneVan.Config;
-using CalneVan.Config.CalneVan.Config;
 using CalneVan.Enums;
 using CalneVan.Model;
 using CalneVan.Module;

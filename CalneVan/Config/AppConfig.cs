@@ -1,7 +1,7 @@
 using CalneVan.Enums;
 using MSTSCLib;
 
-namespace CalneVan.Config.CalneVan.Config
+namespace CalneVan.Config
 {
     public static class AppConfig
     {

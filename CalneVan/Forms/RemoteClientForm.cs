@@ -2,7 +2,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using CalneVan.Config.CalneVan.Config;
+using CalneVan.Config;
 using AxMSTSCLib;
 using CalneVan.Controls;
 using CalneVan.Model;
