@@ -17,7 +17,6 @@ using CalneVan.View.Forms;
 using CalneVan.View.Tip;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using CalneVan.Modules;
 using static MSTSCLib.ExtendedDisconnectReasonCode;
 using DataFormats = System.Windows.Forms.DataFormats;
 using CalneVan.Enums;

@@ -1,4 +1,3 @@
-using CalneVan.Modules;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;

@@ -2,7 +2,7 @@ using CalneVan.Controls;
 using CalneVan.Enums;
 using CalneVan.Forms;
 using CalneVan.Module.Base;
-using CalneVan.Modules;
+using CalneVan.Module;
 using CalneVan.Properties;
 using CalneVan.Utils.Helpers;
 using CalneVan.View.Tip;

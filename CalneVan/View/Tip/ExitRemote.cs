@@ -1,6 +1,6 @@
 using CalneVan.Forms;
 using CalneVan.Module.Base;
-using CalneVan.Modules;
+using CalneVan.Module;
 using CalneVan.Utils.Helpers;
 using System;
 using System.Collections.Generic;

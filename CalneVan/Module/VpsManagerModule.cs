@@ -8,7 +8,7 @@ using CalneVan.View.Tip;
 using Newtonsoft.Json.Linq;
 using System.Windows.Forms;
 
-namespace CalneVan.Modules
+namespace CalneVan.Module
 {
     public class VpsManagerModule : BaseNativeModule
     {
