@@ -103,7 +103,7 @@ namespace CalneVan.RDPProtocol
             {
                 this.rdpClient.BeginInit();
                 this.rdpClient.Dock = DockStyle.Fill;
-                rdpClient.Enabled = true; ;
+                rdpClient.Enabled = true;
                 rdpClient.Name = "RDPRemoteControl";
                 remote.Controls.Add(this.rdpClient);
                 this.rdpClient.EndInit();

@@ -129,7 +129,7 @@ namespace CalneVan.Utils.Helpers
         }
         public override string ToString()
         {
-            return "{\nType : " + type + "\nTag : " + tag + "\nVpsId : " + vpsId + "\nAction : " + action + "\nTime : " + time + "\nMsg :\n" + msg + "\n}\n"; ;
+            return "{\nType : " + type + "\nTag : " + tag + "\nVpsId : " + vpsId + "\nAction : " + action + "\nTime : " + time + "\nMsg :\n" + msg + "\n}\n";
         }
     }
 
