@@ -102,9 +102,8 @@ public class WaterMarkWin : Form
         height = Convert.ToInt32(fSize.Height);
 
         // 比较起来旋转取较大值可以构建正方形的水印
-        var max = height > width ? height : width;
+        int size = height > width ? height : width;
 
-        int size = max;
         // 创建水印字符串
         // RectangleF对象引用一个矩形区域
         RectangleF rectf = new(0, 0, size, size);
