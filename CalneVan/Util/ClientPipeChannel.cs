@@ -20,8 +20,8 @@ namespace CalneVan.Util
         /// </summary>
         public static void Start(string pipeName)
         {
-            transferId = ZXMessageCenterNS.ZXMessageCenter.Instance.StartPipeClient(pipeName);
-            ZXMessageCenterNS.ZXMessageCenter.Instance.AddListener(transferId, OnMessage);
+            transferId = ZXMessageCenter.Instance.StartPipeClient(pipeName);
+            ZXMessageCenter.Instance.AddListener(transferId, OnMessage);
         }
 
         /// <summary>
