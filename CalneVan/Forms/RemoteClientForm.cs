@@ -1645,7 +1645,7 @@ namespace CalneVan.Forms
                     case 250:
                     case 300:
                         //先将CurrentCommond菜单选项的check状态设置为未选中
-                        CheckMenuItem(hMenu, CurrentCommond, 0);
+                        CheckMenuItem(hMenu, CurrentCommond, MF_UNCHECKED);
                         //新选中的菜单项设置为选中
                         CheckMenuItem(hMenu, wparam, MF_CHECKED);
                         //将当前选中的默认值赋值到CurrentCommond
@@ -1731,7 +1731,7 @@ namespace CalneVan.Forms
             //将线路的菜单全部处理成未勾选状态
             for (int i = 101; i < 110; i++)
             {
-                CheckMenuItem(hMenu, i, 0);
+                CheckMenuItem(hMenu, i, MF_UNCHECKED);
             }
             //获取选项的赋值
             int index = id - 101;
@@ -1879,7 +1879,7 @@ namespace CalneVan.Forms
             try
             {
                 IntPtr hMenu = GetSystemMenu(this.Handle, false);
-                int state = GetMenuState(hMenu, command, 0);
+                int state = GetMenuState(hMenu, command, MF_BYCOMMAND);
 
                 if ((state & MF_CHECKED) == MF_CHECKED)
                 {
