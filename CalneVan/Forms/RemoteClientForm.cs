@@ -1276,9 +1276,9 @@ namespace CalneVan.Forms
                 axmsRdpHandler = chlidList.Where(s => s.ClassName == "OPContainerClass").Select(s => s.Handle).First();
 
 
-                int n = SysApiHelpers.GetWindowThreadProcessId(rdpMainHandle, out var processId);
+                int threadId = SysApiHelpers.GetWindowThreadProcessId(rdpMainHandle, out var processId);
 
-                hook.Start(n, mouseEvents, keyBoardEvents, this);
+                hook.Start(threadId, mouseEvents, keyBoardEvents, this);
 
                 JObject data = new JObject();
                 data.Add("filepath", EventLogPath);
@@ -1686,12 +1686,12 @@ namespace CalneVan.Forms
                         }
                         break;
                     case 1000:
-                        bool checkstate = ToggleMenuItemCheckState(wparam);
-                        LocalStorageModel.SetLocalStorage("AudioRedirectionMode", checkstate ? "1" : "0", true);
+                        bool audioChecked = ToggleMenuItemCheckState(wparam);
+                        LocalStorageModel.SetLocalStorage("AudioRedirectionMode", audioChecked ? "1" : "0", true);
                         break;
                     case 1001:
-                        bool checkstate2 = ToggleMenuItemCheckState(wparam);
-                        LocalStorageModel.SetLocalStorage("VideoRedirectionMode", checkstate2 ? "1" : "0", true);
+                        bool videoChecked = ToggleMenuItemCheckState(wparam);
+                        LocalStorageModel.SetLocalStorage("VideoRedirectionMode", videoChecked ? "1" : "0", true);
                         break;
                     case 1002:
                         try
@@ -1837,14 +1837,14 @@ namespace CalneVan.Forms
         /// <returns></returns>
         private bool IsRemoteToLocal(IDataObject dataObject)
         {
-            DataObject dataObject1 = new DataObject(DataFormats.Text, "抱歉,您无权限操作");
+            DataObject noPermissionData = new DataObject(DataFormats.Text, "抱歉,您无权限操作");
             var result = true;
             var fileFmt = "FileGroupDescriptorW";
             var fileContent = "FileContents";
             Enum.TryParse(config.Value<string>("securityPolicyConfig.copyContentToLocal", string.Empty), out copyContentToLocal);
             Enum.TryParse(config.Value<string>("securityPolicyConfig.downloadFile", string.Empty), out downloadFile);
             var formats = dataObject.GetFormats().ToList();
-            var txt = Clipboard.GetFileDropList();
+            var fileDropList = Clipboard.GetFileDropList();
 
             if (copyContentToLocal != SecurityPolicy.NONE
                   && formats.Contains("CanIncludeInClipboardHistory")
@@ -1858,13 +1858,13 @@ namespace CalneVan.Forms
             if (downloadFile != SecurityPolicy.NONE
                             && dataObject.GetDataPresent(fileFmt)
                             && dataObject.GetDataPresent(fileContent)
-                            && txt.Count == 0)
+                            && fileDropList.Count == 0)
             {
                 result = RDPUIHelper.ProcessSecurityPolicy(downloadFile, this, CreateClipBoardEvent(downloadFile));
             }
             if (!result)
             {
-                Clipboard.SetDataObject(dataObject1);
+                Clipboard.SetDataObject(noPermissionData);
             }
             return result;
         }
