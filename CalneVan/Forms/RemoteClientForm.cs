@@ -1197,8 +1197,7 @@ namespace CalneVan.Forms
                         for (int j = 0; j < linesInfo.Count; j++)
                         {
                             //添加线路
-                            string txt = "线路";
-                            var itemText = txt + (j + 1);
+                            var itemText = "线路" + (j + 1);
                             InsertMenu(hSubLine, 7 + j, MF_BYPOSITION, 101 + j, itemText);
                             //默认选中的高亮状态
                             if (index == j)
@@ -1220,8 +1219,7 @@ namespace CalneVan.Forms
 
         private void Timer1_Tick(object? sender, EventArgs e)
         {
-            JObject jo = new JObject();
-            ClientPipeChannel.BuildResponseMessage("HeartBeat", "HeartBeatModule", jo, VpsId).Send();
+            ClientPipeChannel.BuildResponseMessage("HeartBeat", "HeartBeatModule", new JObject(), VpsId).Send();
         }
         private void AxMsRdpc_OnFatalError(object? sender, IMsTscAxEvents_OnFatalErrorEvent e)
         {
@@ -1820,7 +1818,7 @@ namespace CalneVan.Forms
 
             }
 
-            var clipBoardReal = new Event()
+            return new Event()
             {
                 id = 0,
                 name = name,
@@ -1828,7 +1826,6 @@ namespace CalneVan.Forms
                 target = "",
                 behavior = Behavior.KEYBOARD_INPUT
             };
-            return clipBoardReal;
         }
         /// <summary>
         /// 检查剪切板检查是否符合远程传送到本地的数据
