@@ -307,10 +307,6 @@ namespace CalneVan.Forms
             this.ClientSize = new Size(ScreenArea.Width, ScreenArea.Height);
 
             //移动窗体到原点（0，0）坐标
-            int x0 = this.Width;
-            int x1 = this.ClientSize.Width;
-            int y0 = this.Height;
-            int y1 = this.ClientSize.Height;
             Rectangle rectangle = this.RectangleToScreen(this.ClientRectangle);
 
             desktopWidth = ScreenArea.Width;
@@ -323,13 +319,6 @@ namespace CalneVan.Forms
                 this.Max = this.MaximumSize = new Size(this.Width, this.Height);
             }
 
-            int w = rectangle.Width;
-            int h = rectangle.Height;
-
-            int x = rectangle.Top;
-            int y = this.Top;
-
-            int xsd = this.ClientSize.Width;
             var res = LocalStorageModel.GetLocalStorage("resolution_ratio", true);
             if (!string.IsNullOrEmpty(res))
             {
@@ -364,7 +353,6 @@ namespace CalneVan.Forms
                 {
                     y = Math.Abs(rectangle.Top);
                 }
-                int x = (this.Width - rectangle.Width) / 2;
                 if (pinConnectionForm != null)
                 {
                     pinConnectionForm.BringToFront();
@@ -1243,7 +1231,6 @@ namespace CalneVan.Forms
                 #region 获取到rdp剪切板重定向的主机
                 lock (AppConfig.rdpClipDic)
                 {
-                    var currentProcess = Process.GetCurrentProcess();
                     foreach (var item in WindowHandleInfo.GetAllClip())      // 扫描现有窗体，替换掉程序自带的剪切板监听
                     {
 
@@ -1789,7 +1776,6 @@ namespace CalneVan.Forms
         /// <returns></returns>
         private bool IsLocalToRemote(IDataObject dataObject)
         {
-            string[] formats = dataObject.GetFormats();
             if (copyContentToVps == SecurityPolicy.INTERCEPT && dataObject.GetDataPresent(DataFormats.Text)
                         || uploadFile == SecurityPolicy.INTERCEPT && dataObject.GetDataPresent(DataFormats.FileDrop))
             {
