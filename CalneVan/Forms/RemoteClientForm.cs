@@ -823,7 +823,7 @@ namespace CalneVan.Forms
             PopReConnectMsg(reMsg);
             if (hook != null)
             {
-                hook?.Stop();
+                hook.Stop();
             }
             this.Controls.RemoveByKey("RDPRemoteControl");
             this.TopMost = true;
@@ -871,7 +871,7 @@ namespace CalneVan.Forms
                     this.FormBorderStyle = FormBorderStyle.Sizable;
                     IsClosing = false;
                     NativeModuleManager.GetModule<RDPControllerManagerModule>().RestartConnect(VpsId);
-                }); ;
+                });
                 this.Controls.Add(formMsg);
                 formMsg.BackColor = System.Drawing.Color.White;
                 ConnectLoadPage("连接失败!");
@@ -909,7 +909,7 @@ namespace CalneVan.Forms
             this,
             left,
             right
-            ); ;
+            );
 
             this.Controls.Add(formMsg);
             formMsg.BringToFront();
@@ -1248,7 +1248,7 @@ namespace CalneVan.Forms
                 }
                 #endregion
 
-                var events = (config.Value<JArray>("securityPolicyConfig.events", new JArray()));
+                var events = config.Value<JArray>("securityPolicyConfig.events", new JArray());
                 var eventSettings = JsonConvert.DeserializeObject<List<Event>>(events.ToJson());
 
                 mouseEvents = eventSettings.Where(s => s.behavior.Equals(Behavior.CLICK)).ToList();
