@@ -1053,20 +1053,20 @@ namespace CalneVan.Forms
             AdvancedSettings8.BitmapCacheSize = 0;
 
             AdvancedSettings8.NetworkConnectionType = 1;
-            int desiredConnectionType = 0;//设置默认链接类型
-            desiredConnectionType += 1;//调色板8位
-            desiredConnectionType += 2;//首选15位高彩色模式
-            desiredConnectionType += 4;//首选16位高彩色模式
-            desiredConnectionType += 8;//首选24位高彩色模式
-            desiredConnectionType += 32;//允许桌面壁纸
-            desiredConnectionType += 64;//启用动态地址更新
-            desiredConnectionType += 128;//启用通知
-            desiredConnectionType += 256;//允许在调整大小时缩放ActiveX控件
-            AdvancedSettings7.PerformanceFlags = desiredConnectionType;
+            int performanceFlags = 0;//设置默认性能标志
+            performanceFlags += 1;//调色板8位
+            performanceFlags += 2;//首选15位高彩色模式
+            performanceFlags += 4;//首选16位高彩色模式
+            performanceFlags += 8;//首选24位高彩色模式
+            performanceFlags += 32;//允许桌面壁纸
+            performanceFlags += 64;//启用动态地址更新
+            performanceFlags += 128;//启用通知
+            performanceFlags += 256;//允许在调整大小时缩放ActiveX控件
+            AdvancedSettings7.PerformanceFlags = performanceFlags;
             AdvancedSettings7.ContainerHandledFullScreen = 1;//是否向ActiveX控件发送全屏模式更改动作
             if (AdvancedSettings9 != null)
             {
-                AdvancedSettings9.PerformanceFlags = desiredConnectionType;
+                AdvancedSettings9.PerformanceFlags = performanceFlags;
             }
 
             if (clientRdpConfig.Admin)
