@@ -767,7 +767,7 @@ namespace CalneVan.Forms
             {
                 try
                 {
-                    if (code == 50028 && settings.clientRdpConfig.linesInfo.Count > 1)
+                    if (code == AppConfig.UNREACHABLE_CODE && settings.clientRdpConfig.linesInfo.Count > 1)
                     {
                         var index = clientRdpConfig.linesInfo.FindIndex(line => line.HostName == clientRdpConfig.Hostname && line.Port == clientRdpConfig.Port);
                         if (++index > clientRdpConfig.linesInfo.Count - 1)
@@ -814,7 +814,7 @@ namespace CalneVan.Forms
 
 
             var reMsg = string.Format("服务器（{0}）{1}(错误码:{2})", companyId, msg, code);
-            if (code == 50028 && VpsDeviceType.Equals("third"))
+            if (code == AppConfig.UNREACHABLE_CODE && VpsDeviceType.Equals("third"))
             {
                 reMsg = string.Format("服务器（{0}）远程失败，请联系服务器供应商客服。（错误码：{1}）", companyId, code);
             }
