@@ -154,12 +154,12 @@ public static class RDPUIHelper
     #region 截图
     public static void ScreamCapter(Event eventmodel, RemoteClientForm current, Action action = null)
     {
-        string clientIp = Guid.NewGuid().ToString().Replace("-", "");
+        string imageName = Guid.NewGuid().ToString().Replace("-", "");
 
         var dirSize = FileHelpers.GetFileSize(current.EventLogPath);
         var size = dirSize / 1024 /1024;
         var dirName = Path.Combine(current.EventLogPath, "resource");
-        var fileName = Path.Combine(dirName, clientIp + ".jpg");
+        var fileName = Path.Combine(dirName, imageName + ".jpg");
 
         if (size > 19)
         {
@@ -170,7 +170,7 @@ public static class RDPUIHelper
             current.WriteInfoFile();
             //重置
             dirName = Path.Combine(current.EventLogPath, "resource");
-            fileName = Path.Combine(dirName, clientIp + ".jpg");
+            fileName = Path.Combine(dirName, imageName + ".jpg");
         }
         if (!Directory.Exists(dirName))
         {
