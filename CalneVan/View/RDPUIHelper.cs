@@ -55,9 +55,9 @@ public static class RDPUIHelper
                     RemoteClientForm sc = mRDPControllerMap[id];
                     sc.BeginInvoke(new Action(() =>
                     {
-                        FormMsg obj = new(jo, mRDPControllerMap[id]);
-                        sc.Controls.Add(obj);
-                        obj.Show();
+                        FormMsg formMsg = new(jo, mRDPControllerMap[id]);
+                        sc.Controls.Add(formMsg);
+                        formMsg.Show();
                     }));
 
                 }
@@ -84,8 +84,8 @@ public static class RDPUIHelper
         var ar = form.BeginInvoke(() =>
         {
             IDataObject clipboardData = null;
-            int num = 5;
-            while (num > 0)
+            int tries = 5;
+            while (tries > 0)
             {
                 try
                 {
@@ -93,7 +93,7 @@ public static class RDPUIHelper
                 }
                 catch (ExternalException)
                 {
-                    num--;
+                    tries--;
                     Task.Delay(100).Wait();
 
                     continue;

@@ -81,9 +81,9 @@ namespace CalneVan.View.Controls
         //控件调整大小时重新设置布局
         protected override void OnResize(EventArgs e)
         {
-            int Val = 15;
-            title.Location = new Point(Val, (this.Height - title.Height) / 2);
-            this.radioButton1.Location = new Point(this.Width - radioButton1.Width - Val, ((ClientSize.Height - radioButton1.Height) / 2));
+            int margin = 15;
+            title.Location = new Point(margin, (this.Height - title.Height) / 2);
+            this.radioButton1.Location = new Point(this.Width - radioButton1.Width - margin, ((ClientSize.Height - radioButton1.Height) / 2));
             base.OnResize(e);
         }
 

@@ -991,9 +991,9 @@ namespace CalneVan.View.Controls
                 DesktopWidth = screenRect.Width;
                 if (selectItem.ToString() != "原始")
                 {
-                    double n = Convert.ToInt32(selectItem.ToString()) * 1.00 / screenRect.Width;
+                    double scale = Convert.ToInt32(selectItem.ToString()) * 1.00 / screenRect.Width;
                     DesktopWidth = Convert.ToInt32(selectItem.ToString());
-                    DesktopHeight = (int)(n * screenRect.Height);
+                    DesktopHeight = (int)(scale * screenRect.Height);
                     LocalStorageModel.SetLocalStorage("resolution_ratio", string.Format("{0},{1}", DesktopWidth, DesktopHeight), true);
                 }
                 else
