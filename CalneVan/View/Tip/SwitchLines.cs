@@ -46,7 +46,7 @@ namespace CalneVan.View.Tip
 
             InitializeComponent();
 
-            ((System.Windows.Forms.ScrollableControl)this.panel1).AutoScroll = true;
+            this.panel1.AutoScroll = true;
             this.panel1.MaximumSize = new Size(466, 148);
 
             originLine = GetSeletedLine();
