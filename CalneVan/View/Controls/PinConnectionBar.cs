@@ -284,7 +284,7 @@ namespace CalneVan.View.Controls
             }
             handUpBox.Width = handupIcon.Width + handupTitle.Width + 10;
             title.Font = new Font("微软雅黑", 13.3F, FontStyle.Regular, GraphicsUnit.Pixel);
-            string ipContent = Extensions.Value<string>(parent.config, "session.tags.vpsIp", string.Empty);
+            string ipContent = parent.config.Value("session.tags.vpsIp", string.Empty);
             if (string.IsNullOrEmpty(ipContent))
             {
                 ipContent = "未绑定代理";
