@@ -1000,7 +1000,6 @@ namespace CalneVan.View.Controls
                 {
                     LocalStorageModel.SetLocalStorage("resolution_ratio", "", true);
                 }
-                int height = SystemInformation.CaptionHeight;
                 if (GetCurrentSysVersion() > 7)
                 {
                     ((IMsRdpClient9)parent.GetOcx()).UpdateSessionDisplaySettings((uint)DesktopWidth, (uint)DesktopHeight, (uint)DesktopWidth, (uint)DesktopHeight, 0, 100, 100);

@@ -157,7 +157,6 @@ namespace CalneVan.View.Tip
             //查找
             int i = LinesInfo.Count - 1;
 
-            this.panel1.Controls.Find("radioButton1", true);
             foreach (RadioButton radioButton in this.panel1.Controls.Find("radioButton1", true))
             {
                 if (radioButton.Checked)
