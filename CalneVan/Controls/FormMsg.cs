@@ -52,7 +52,7 @@ namespace CalneVan.Controls
             string leftbtn = jo.Value("leftbtn", string.Empty);
             string rightbtn = jo.Value("rightbtn", string.Empty);
             leftbtnCall = jo.Value("leftBtnCallback", new JArray());
-            rightbtnCall = jo.Value("rightBtnCallback", new JArray()); ;
+            rightbtnCall = jo.Value("rightBtnCallback", new JArray());
             position = jo.Value("position", string.Empty);               //案件选中的位置用来打开对应位置的弹框，默认是中间
             EnableTimer = jo.Value("enabletimer", false);                 //开启定时器
             countdown = jo.Value("countdown", 60);                        //自定义倒计时
@@ -365,7 +365,7 @@ namespace CalneVan.Controls
             if (string.IsNullOrEmpty(line))
             {
                 return clientForm.clientRdpConfig.linesInfo.Count - 1;
-            };
+            }
             return Convert.ToInt32(line);
         }
 
