@@ -18,16 +18,22 @@ static class TestUtil
     }
 
     /// <summary>
-    /// 等待条件成立，超时返回 false
+    /// 等待条件成立，超时返回 false；条件抛异常（文件正被另一个线程写）算作还没成立
     /// </summary>
     public static bool Until(Func<bool> condition, int timeoutMs = 5000)
     {
         var end = DateTime.Now.AddMilliseconds(timeoutMs);
         while (DateTime.Now < end)
         {
-            if (condition())
+            try
             {
-                return true;
+                if (condition())
+                {
+                    return true;
+                }
+            }
+            catch (Exception)
+            {
             }
             Thread.Sleep(20);
         }
