@@ -284,12 +284,12 @@ namespace CalneVan.Controls
                 {
                     if (leftbtnCall?.Count > 0)
                     {
-                        var host = leftbtnCall[0].ToString();
-                        var pipetype = leftbtnCall[1].ToString();
+                        var module = leftbtnCall[0].ToString();
+                        var action = leftbtnCall[1].ToString();
                         if (leftbtnCall[2].ToString().Equals("1"))    //1是管道信息
                         {
                             //发送左边按钮
-                            ClientPipeChannel.BuildResponseMessage(pipetype, host, new JObject(), clientForm.VpsId).Send();
+                            ClientPipeChannel.BuildResponseMessage(action, module, new JObject(), clientForm.VpsId).Send();
                         }
                     }
                 }
@@ -321,12 +321,12 @@ namespace CalneVan.Controls
                 {
                     if (rightbtnCall?.Count > 0)
                     {
-                        var host = rightbtnCall[0].ToString();
-                        var pipetype = rightbtnCall[1].ToString();
+                        var module = rightbtnCall[0].ToString();
+                        var action = rightbtnCall[1].ToString();
                         if (rightbtnCall[2].ToString().Equals("1"))   //1是管道信息，0是调用关闭事件
                         {
                             //根据发送右边按钮
-                            ClientPipeChannel.BuildResponseMessage(pipetype, host, new JObject(), clientForm.VpsId).Send();
+                            ClientPipeChannel.BuildResponseMessage(action, module, new JObject(), clientForm.VpsId).Send();
                         }
                         else
                         {

@@ -177,7 +177,7 @@ public static class RDPUIHelper
             Directory.CreateDirectory(dirName);
         }
         //当前屏幕的大小
-        Rectangle rctngl = new(
+        Rectangle area = new(
             current.Location.X,
             current.Location.Y,
              current.ClientSize.Width,
@@ -186,7 +186,7 @@ public static class RDPUIHelper
         //获取该进程的窗口句柄，用来截图！
         IntPtr windowsHandler = current.axmsRdpHandler;
 
-        ScreenCapture.SaveCapture(ScreenCapture.CaptureScreen(rctngl, windowsHandler), fileName, eventmodel, current);
+        ScreenCapture.SaveCapture(ScreenCapture.CaptureScreen(area, windowsHandler), fileName, eventmodel, current);
 
         action?.Invoke();
     }

@@ -186,9 +186,9 @@ namespace CalneVan.Utils.Helpers
         {
             lock (LockHelpers.GetKeyValueLock(key))
             {
-                JObject oobj = LoadQueue(key);
-                oobj.Add(Guid.NewGuid().ToString(), obj);
-                SaveQueue(key, oobj);
+                JObject queue = LoadQueue(key);
+                queue.Add(Guid.NewGuid().ToString(), obj);
+                SaveQueue(key, queue);
             }
 
         }
@@ -198,10 +198,10 @@ namespace CalneVan.Utils.Helpers
         private static bool TryGet(String key,out KeyValuePair<String,JToken> valuePair){
             lock (LockHelpers.GetKeyValueLock(key))
             {
-                JObject oobj = LoadQueue(key);
-                if (oobj.Count > 0)
+                JObject queue = LoadQueue(key);
+                if (queue.Count > 0)
                 {
-                    foreach (var item in oobj)
+                    foreach (var item in queue)
                     {
                         valuePair = item;
                         return true;
@@ -219,10 +219,10 @@ namespace CalneVan.Utils.Helpers
         {
             lock (LockHelpers.GetKeyValueLock(key))
             {
-                JObject oobj = LoadQueue(key);
-                if (oobj.ContainsKey(dataKey)) {
-                    oobj.Remove(dataKey);
-                    SaveQueue(key, oobj);
+                JObject queue = LoadQueue(key);
+                if (queue.ContainsKey(dataKey)) {
+                    queue.Remove(dataKey);
+                    SaveQueue(key, queue);
                 } 
             }
         }

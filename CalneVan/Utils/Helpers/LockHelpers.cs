@@ -12,9 +12,9 @@ namespace CalneVan.Utils.Helpers
         {
             return GetKeyValueLock("Url:" + url);
         }
-        public static Object GetPathLock(String browserId)
+        public static Object GetPathLock(String path)
         {
-            return GetKeyValueLock("Path:" + browserId);
+            return GetKeyValueLock("Path:" + path);
         }
         //获取下载锁对象 传输文件加锁
         public static Object GetDownloadLock(String downloadId)
