@@ -1050,12 +1050,12 @@ namespace CalneVan.View.Controls
         private void Left_Paint(object? sender, PaintEventArgs e)
         {
             Graphics g = e.Graphics;
-            PointF[] pots = new PointF[3];// 用于存储三角形三个顶点的数组
-            pots[0] = new PointF(0, 0);
-            pots[1] = new PointF(leftBox.Width, 0);
-            pots[2] = new PointF(leftBox.Width, leftBox.Height);
+            PointF[] points = new PointF[3];// 用于存储三角形三个顶点的数组
+            points[0] = new PointF(0, 0);
+            points[1] = new PointF(leftBox.Width, 0);
+            points[2] = new PointF(leftBox.Width, leftBox.Height);
             SolidBrush myBrush = new SolidBrush(ColorTranslator.FromHtml("#3A434F"));
-            g.FillPolygon(myBrush, pots);
+            g.FillPolygon(myBrush, points);
             myBrush.Dispose();
 
         }
@@ -1068,12 +1068,12 @@ namespace CalneVan.View.Controls
         private void Right_Paint(object? sender, PaintEventArgs e)
         {
             Graphics g = e.Graphics;
-            PointF[] pots = new PointF[3];// 用于存储三角形三个顶点的数组
-            pots[0] = new PointF(0, 0);
-            pots[1] = new PointF(rightBox.Height, 0);
-            pots[2] = new PointF(0, leftBox.Height);
+            PointF[] points = new PointF[3];// 用于存储三角形三个顶点的数组
+            points[0] = new PointF(0, 0);
+            points[1] = new PointF(rightBox.Height, 0);
+            points[2] = new PointF(0, leftBox.Height);
             SolidBrush myBrush = new SolidBrush(ColorTranslator.FromHtml("#3A434F"));
-            g.FillPolygon(myBrush, pots);
+            g.FillPolygon(myBrush, points);
             myBrush.Dispose();
         }
 
@@ -1083,9 +1083,7 @@ namespace CalneVan.View.Controls
         /// <returns></returns>
         public int GetCurrentSysVersion()
         {
-            OperatingSystem os = Environment.OSVersion;//获取操作系统系息    
-            Version vs = os.Version;
-            return vs.Major;
+            return Environment.OSVersion.Version.Major;
         }
 
         private static object lockHangUpTime = new object();
