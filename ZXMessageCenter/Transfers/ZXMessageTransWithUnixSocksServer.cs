@@ -46,8 +46,7 @@ namespace ZXMessageCenterNS
                     CurrentNumberOfConnections--;
                     if (clientsDict.ContainsKey(key))
                     {
-                        Socket tmpSocket;
-                        clientsDict.TryRemove(key, out tmpSocket);
+                        clientsDict.TryRemove(key, out _);
                     }
                 }, (socket,content) =>
                 {

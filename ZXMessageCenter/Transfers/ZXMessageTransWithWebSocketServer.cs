@@ -43,8 +43,7 @@ namespace ZXMessageCenterNS
                     CurrentNumberOfConnections--;
                     if (websocketClientDict.ContainsKey(key))
                     {
-                        IWebSocketConnection tmpConnection;
-                        websocketClientDict.TryRemove(key, out tmpConnection);
+                        websocketClientDict.TryRemove(key, out _);
                     }
 
                 };
