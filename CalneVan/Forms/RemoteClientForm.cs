@@ -93,13 +93,13 @@ namespace CalneVan.Forms
 
         public Loading loading;
 
-        public nint axmsRdpHandler;
+        public IntPtr axmsRdpHandler;
 
-        public nint hSubLine = IntPtr.Zero;
+        public IntPtr hSubLine = IntPtr.Zero;
 
         public int retry = 2;
 
-        private nint hWndRdpClipRdr;
+        private IntPtr hWndRdpClipRdr;
 
         private System.Windows.Forms.Panel panelbg;
 
@@ -313,7 +313,6 @@ namespace CalneVan.Forms
             desktopHeight = ScreenArea.Height;
 
             Size max = this.MaximumSize;
-            //修改一下赋值逻辑，增加静态变量
             if (max.Width == 0 && max.Height == 0)
             {
                 this.Max = this.MaximumSize = new Size(this.Width, this.Height);
@@ -1163,7 +1162,7 @@ namespace CalneVan.Forms
             try
             {
                 IntPtr systemmenu = GetSystemMenu(this.Handle, false);
-                //2，判断是否存在线路
+                //判断是否存在线路
                 if (settings.clientRdpConfig.linesInfo.Count > 1)
                 {
                     if (hSubLine == IntPtr.Zero)
